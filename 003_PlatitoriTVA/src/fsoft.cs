@@ -1,0 +1,56 @@
+using System;
+using Microsoft.Win32;
+using System.Windows.Forms;
+using System.IO;
+using System.Data.OleDb;
+using System.Diagnostics;
+
+namespace PlatitoriTVA {
+    public static class fsoft {
+        public static bool IsInstalledReportViewer() {
+            try {
+                RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty);
+                if (localMachine != null) {
+                    return localMachine.OpenSubKey(@"Software\Microsoft\ReportViewer\v10.0") != null
+                           ||
+                           localMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\ReportViewer\v10.0") != null;
+                }
+            } catch (Exception ex) {
+                MessageBox.Show(ex.ToString());
+            }
+            return false;
+        }
+        public static bool IsInstalledVFPoledb() {//Microsoft Visual FoxPro OLE DB {50BAEECA-ED25-11D2-B97B-000000000000} 
+            try {
+                RegistryKey rVFPoleDB = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"TypeLib\{50BAEECA-ED25-11D2-B97B-000000000000}");
+                if (rVFPoleDB == null) {
+                    if (!mbx.Intreb("Este necesar să instalaţi VFPOLEDB!\rDoriţi acum ?")) {
+                        return false;
+                    }
+                    string NumeFiserDescNet = "VFPOLEDBSetup.msi";
+                    string pathCurent = Directory.GetCurrentDirectory();
+
+                    DescNet fdescnet = new DescNet("http://downloads.example", "/programe/", NumeFiserDescNet, pathCurent + @"\");
+                    fdescnet.PassNuiNet = false;
+                    fdescnet.PassDEsuat = false;
+                    fdescnet.ShowDialog();
+
+                    if (fdescnet.PassNuiNet || fdescnet.PassDEsuat) {
+                        return false;
+                    }
+
+                    if (!File.Exists(pathCurent + @"\VFPOLEDBSetup.msi")) {
+                        mbx.Afirm("Nu s-a descărcat fişierul [VFPOLEDBSetup.msi] !");
+                        return false;
+                    }
+                    using (Process process = Process.Start(pathCurent + @"\" + NumeFiserDescNet)) {
+                        process.WaitForExit();
+                    }
+                }
+            } catch (Exception ex) {
+                MessageBox.Show(ex.ToString());
+            }
+            return true;
+        }
+    }    
+}
