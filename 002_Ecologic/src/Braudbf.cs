@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.OleDb;
+using PlatitoriTVA;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 

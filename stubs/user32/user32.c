@@ -1,0 +1,64 @@
+/* Stand-in for the two user32.dll calls of Ecologic's AutoClosingMessageBox (FindWindow and
+   SendMessage with WM_CLOSE), on X11: Mono loads it as libuser32.dll.so for DllImport("user32.dll").
+   FindWindow(class, title) walks the window tree from the root and returns the first viewable
+   window whose name is the title; SendMessage(window, WM_CLOSE) sends it WM_DELETE_WINDOW, which
+   Mono's Windows Forms handles as a close. The class name is not looked at. */
+#include <X11/Xlib.h>
+#include <X11/Xatom.h>
+#include <X11/Xutil.h>
+#include <stdint.h>
+#include <string.h>
+#include <stdlib.h>
+
+#define WM_CLOSE 0x0010
+
+static Window cauta(Display *d, Window w, const char *titlu)
+{
+    XWindowAttributes a;
+    char *nume = NULL;
+    if (XGetWindowAttributes(d, w, &a) && a.map_state == IsViewable && XFetchName(d, w, &nume) && nume) {
+        int egal = strcmp(nume, titlu) == 0;
+        XFree(nume);
+        if (egal) return w;
+    }
+    Window radacina, parinte, *copii = NULL, gasit = 0;
+    unsigned int n = 0;
+    if (XQueryTree(d, w, &radacina, &parinte, &copii, &n)) {
+        for (unsigned int i = 0; i < n && !gasit; i++) gasit = cauta(d, copii[i], titlu);
+        if (copii) XFree(copii);
+    }
+    return gasit;
+}
+
+static int ignora(Display *d, XErrorEvent *e) { (void)d; (void)e; return 0; }
+
+intptr_t FindWindow(const char *clasa, const char *titlu)
+{
+    (void)clasa;
+    if (!titlu) return 0;
+    Display *d = XOpenDisplay(NULL);
+    if (!d) return 0;
+    XSetErrorHandler(ignora);
+    Window w = cauta(d, DefaultRootWindow(d), titlu);
+    XCloseDisplay(d);
+    return (intptr_t)w;
+}
+
+intptr_t SendMessage(intptr_t fereastra, uint32_t mesaj, intptr_t wParam, intptr_t lParam)
+{
+    (void)wParam; (void)lParam;
+    if (mesaj != WM_CLOSE || !fereastra) return 0;
+    Display *d = XOpenDisplay(NULL);
+    if (!d) return 0;
+    XEvent e;
+    memset(&e, 0, sizeof e);
+    e.xclient.type = ClientMessage;
+    e.xclient.window = (Window)fereastra;
+    e.xclient.message_type = XInternAtom(d, "WM_PROTOCOLS", False);
+    e.xclient.format = 32;
+    e.xclient.data.l[0] = (long)XInternAtom(d, "WM_DELETE_WINDOW", False);
+    e.xclient.data.l[1] = CurrentTime;
+    XSendEvent(d, (Window)fereastra, False, NoEventMask, &e);
+    XCloseDisplay(d);
+    return 0;
+}
