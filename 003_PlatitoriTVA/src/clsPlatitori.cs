@@ -76,7 +76,7 @@ namespace PlatitoriTVA
 
                 try
                 {
-                    sR = objNewWebClient.UploadString("https://webservicesp.anaf.ro/PlatitorTvaRest/api/v8/ws/tva", jsonInput);
+                    sR = objNewWebClient.UploadString(System.Configuration.ConfigurationManager.AppSettings["AdresaAnafTva"] ?? "https://webservicesp.anaf.ro/PlatitorTvaRest/api/v8/ws/tva", jsonInput);
                 }
                 catch (Exception ea2)
                 {
