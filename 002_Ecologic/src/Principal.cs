@@ -38,12 +38,11 @@ namespace Ecologic
         /// Returns the rows of dt1 whose nameCol value, compared as text, has a match in dt2
         /// (egalitate true) or has none (egalitate false). The order and duplicates of dt1 are
         /// kept, and a key that matches several dt2 rows still yields its dt1 row once. When
-        /// nothing qualifies, the result is a new DataTable with no columns, so callers test
-        /// Rows.Count and not its schema.
+        /// nothing qualifies, the result is an empty table with the columns of dt1.
         /// </summary>
         DataTable MkDifer(DataTable dt1, DataTable dt2, string nameCol, bool egalitate)
         {
-            var dtIncre = new DataTable();
+            var dtIncre = dt1.Clone();
             // Keys are compared by ToString, so padding matters: '123' and '123  ' do not match.
             // Lookup by column name falls back to a case-insensitive match, which lets Id_incas
             // and id_incas pair up across tables.
@@ -319,7 +318,7 @@ namespace Ecologic
                         }
                         progressBar.Value = 11;
 
-                        DataRow[] faraloc1 = dtNoiClienti.Select("codlocal is NULL");
+                        DataRow[] faraloc1 = dtNoiClienti.Select("codlocal = 0");
                         if (faraloc1.Any())
                         {
                             DataTable dtNoipLoc = faraloc1.CopyToDataTable();
@@ -848,7 +847,8 @@ namespace Ecologic
 
                     //******************SE VERIFICA SUMA ACHITATA DIN FACTURI********************************
 
-                    //se verifica care incasari trebuiesc importate
+                    //se verifica care incasari trebuiesc importate, fata de incasarile ramase dupa stergeri
+                    dtIncRD = ImportDBF.Import(Vpb.AdresaFirma, cmdSelIn);
                     DataTable dtpfNoi = MkDifer(dtfactpf, dtIncRD, "Id_incas", false);
 
                     //se adauga incasari
@@ -867,9 +867,8 @@ namespace Ecologic
 
                     var vac = from a in georCou select new { a.g.Key, a.count };
 
-                    // Both tables must have rows, or nothing from the payments step is written,
-                    // advance payments included.
-                    if (dtDcarCli.Rows.Count > 0 & dtpfNoi.Rows.Count > 0)
+                    // Invoice links and advance payments are written when either table has rows.
+                    if (dtDcarCli.Rows.Count > 0 || dtpfNoi.Rows.Count > 0)
                     {
                         DataTable dtNRLvb = ImportDBF.Import(Vpb.AdresaFirma, "Select max(nrunic) as nrunic from inca" + Vpb.WAN);
                         int nrunic = 0;
