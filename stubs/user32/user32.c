@@ -1,8 +1,8 @@
 /* Stand-in for the two user32.dll calls of Ecologic's AutoClosingMessageBox (FindWindow and
    SendMessage with WM_CLOSE), on X11: Mono loads it as libuser32.dll.so for DllImport("user32.dll").
-   FindWindow(class, title) walks the window tree from the root and returns the first viewable
-   window whose name is the title; SendMessage(window, WM_CLOSE) sends it WM_DELETE_WINDOW, which
-   Mono's Windows Forms handles as a close. The class name is not looked at. */
+   FindWindow(class, title) returns the first viewable top-level window whose name is the title;
+   SendMessage(window, WM_CLOSE) sends it WM_DELETE_WINDOW, which Mono's Windows Forms handles as a
+   close. The class name is not looked at. */
 #include <X11/Xlib.h>
 #include <X11/Xatom.h>
 #include <X11/Xutil.h>
@@ -12,21 +12,23 @@
 
 #define WM_CLOSE 0x0010
 
-static Window cauta(Display *d, Window w, const char *titlu)
+/* A top-level window (a child of the root, or of a window manager's frame there) that is viewable
+   and whose name is the title; a window with no name has the title "". */
+static Window cauta(Display *d, Window w, const char *titlu, int adancime)
 {
-    XWindowAttributes a;
-    char *nume = NULL;
-    if (XGetWindowAttributes(d, w, &a) && a.map_state == IsViewable && XFetchName(d, w, &nume) && nume) {
-        int egal = strcmp(nume, titlu) == 0;
-        XFree(nume);
-        if (egal) return w;
-    }
     Window radacina, parinte, *copii = NULL, gasit = 0;
     unsigned int n = 0;
-    if (XQueryTree(d, w, &radacina, &parinte, &copii, &n)) {
-        for (unsigned int i = 0; i < n && !gasit; i++) gasit = cauta(d, copii[i], titlu);
-        if (copii) XFree(copii);
+    if (!XQueryTree(d, w, &radacina, &parinte, &copii, &n)) return 0;
+    for (unsigned int i = 0; i < n && !gasit; i++) {
+        XWindowAttributes a;
+        char *nume = NULL;
+        if (!XGetWindowAttributes(d, copii[i], &a) || a.map_state != IsViewable) continue;
+        int areNume = XFetchName(d, copii[i], &nume) && nume;
+        if (strcmp(areNume ? nume : "", titlu) == 0 && (areNume || adancime == 1)) gasit = copii[i];
+        if (nume) XFree(nume);
     }
+    for (unsigned int i = 0; i < n && !gasit && adancime == 1; i++) gasit = cauta(d, copii[i], titlu, 2);
+    if (copii) XFree(copii);
     return gasit;
 }
 
@@ -39,7 +41,7 @@ intptr_t FindWindow(const char *clasa, const char *titlu)
     Display *d = XOpenDisplay(NULL);
     if (!d) return 0;
     XSetErrorHandler(ignora);
-    Window w = cauta(d, DefaultRootWindow(d), titlu);
+    Window w = cauta(d, DefaultRootWindow(d), titlu, 1);
     XCloseDisplay(d);
     return (intptr_t)w;
 }

@@ -1,0 +1,130 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Ecologic;
+using Xunit;
+
+namespace Teste
+{
+    public class EcologicTests : IClassFixture<ServerSql>
+    {
+        readonly ServerSql sql;
+
+        public EcologicTests(ServerSql sql) { this.sql = sql; }
+
+        /// <summary>Porneste Ecologic.exe ca utilizatorii, cu cele opt argumente; null daca nu s-a oprit.</summary>
+        Process Porneste(string firma, string parola = "eco", string bife = "111")
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Comun.Radacina, "002_Ecologic/bin/Debug/Ecologic.exe") + "\" 127.0.0.1 " + sql.Port + " eco " + parola + " 01 2026 " + bife + " " + firma) { UseShellExecute = false };
+            psi.EnvironmentVariables["LANG"] = "en_GB.UTF-8";
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(psi);
+        }
+
+        static void Asteapta(Process p)
+        {
+            Assert.True(p.WaitForExit(90000), "Ecologic nu s-a oprit");
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        static DataTable Tabel(string folder, string sql) { return Ecologic.ImportDBF.Import(folder, sql); }
+
+        static string Randuri(DataTable t, params string[] coloane)
+        {
+            return string.Join("\n", t.Rows.Cast<DataRow>().Select(r => string.Join("|", coloane.Select(c => r[c].ToString().Trim()))));
+        }
+
+        [Fact]
+        public void Importul_aduce_clientii_facturile_si_incasarile_iar_a_doua_rulare_nimic()
+        {
+            string firma = Comun.CopieFolder(Path.Combine(Comun.Radacina, "stubs/Firma"));
+            Asteapta(Porneste(firma));
+
+            Assert.Equal("2117|ALFA SRL|SECTOR 3|2|40|14399840\n4100|GAMA SA|CLUJ-NAPOCA|3|12|12345\n5200|BETA SRL|FLORESTI|0|12|18547290",
+                Randuri(Tabel(firma, "select * from client order by codcli"), "codcli", "dencli", "localit", "codlocal", "codjudet", "nofisc"));
+            Assert.Equal("4|FLORESTI", Randuri(Tabel(firma + "gest/", "select * from localit where codlocal > 3"), "codlocal", "numelocal"));
+
+            Assert.Equal("2502|SOLD|D|605.00|N|2\n2503|SOLD|N|0.00|N|1\n2504|SOLD|N|0.00|N|3\n"
+                + "1|FDT|D|1210.00|N|7\n2|FDT|D|500.00|N|6\n4|FDT|N|0.00|N|4\n5|FDT|D|400.00|N|5\n3|FDR|N|0.00|D|8",
+                Randuri(Tabel(firma + "gest/", "select * from fact2026 order by tipdoc desc, nrfact"), "nrfact", "tipdoc", "achitat", "platit", "retur", "coddoc"));
+            Assert.Equal("101|ctr. seria AB12 pentru ianuarie/2026|704|704.1|21|1000.00\n102|ctr. seria CD34 pentru februarie|706|706.1|21|413.22\n"
+                + "104||419||21|-1000.00\n103||419||21|100.00\n101|ctr. seria AB12 pentru decembrie|704|704.1|21|330.58",
+                Randuri(Tabel(firma + "gest/", "select * from lfac2026 order by id_fact"), "coddiv", "obsart", "contvenit", "anlvenit", "cotatva", "valoare"));
+
+            string incasari = "select id_incas, id_fact, valoare, codclinc from inca2026 order by id_incas, valoare";
+            string asteptat = "a0000000-0000-0000-0000-000000000000|f0000000-0000-0000-0000-000000000005|400.00|\n"
+                + "a0000000-0000-0000-0000-000000000001|f0000000-0000-0000-0000-000000000002|590.00|\n"
+                + "a0000000-0000-0000-0000-000000000001|f0000000-0000-0000-0000-000000000001|1210.00|\n"
+                + "a0000000-0000-0000-0000-000000000002|f0000000-0000-0000-0000-000000002504|300.00|\n"
+                + "a0000000-0000-0000-0000-000000000003||700.00|5200\n"
+                + "a0000000-0000-0000-0000-000000000004||150.00|4100";
+            Assert.Equal(asteptat, Randuri(Tabel(firma, incasari), "id_incas", "id_fact", "valoare", "codclinc"));
+
+            Asteapta(Porneste(firma));
+            Assert.Equal(3, Tabel(firma, "select * from client").Rows.Count);
+            Assert.Equal(8, Tabel(firma + "gest/", "select * from fact2026").Rows.Count);
+            Assert.Equal(5, Tabel(firma + "gest/", "select * from lfac2026").Rows.Count);
+            Assert.Equal(asteptat, Randuri(Tabel(firma, incasari), "id_incas", "id_fact", "valoare", "codclinc"));
+        }
+
+        /// <summary>Un mesaj cu titlul dat apare, e inchis, programul se opreste si nu a importat nimic.</summary>
+        void Refuza(Action<string> strica, string titlu, string parola = "eco")
+        {
+            string firma = Comun.CopieFolder(Path.Combine(Comun.Radacina, "stubs/Firma"));
+            strica(firma);
+            Process p = Porneste(firma, parola);
+            Assert.True(Ferestre.Inchide(titlu, 60), "lipseste mesajul '" + titlu + "'");
+            Asteapta(p);
+            Assert.Single(Tabel(firma, "select * from client").Rows);
+        }
+
+        [Fact]
+        public void Importul_se_opreste_la_verificarile_de_inceput()
+        {
+            Refuza(f => File.Delete(f + "gest/fact2026.dbf"), "");
+            Refuza(f => File.Copy(f + "gest/lfac2026.dbf", f + "gest/fact2026.dbf", true), "");
+            Refuza(f => Ecologic.ImportDBF.Export(f + "gest/", "delete from divven where coddiv <> 101"), "");
+            Refuza(f => { }, "Eroare", "gresita");
+        }
+
+        void Conecteaza(string parola)
+        {
+            Vpb.NumeServer = "127.0.0.1";
+            Vpb.PortServer = sql.Port.ToString();
+            Vpb.UserServer = "eco";
+            Vpb.ParolaServer = parola;
+            Vpb.ConexiuneServer = null;
+        }
+
+        [Fact]
+        public void Serverul_SQL_da_randurile_cu_tipurile_asteptate()
+        {
+            Conecteaza("eco");
+            SqlConnection con = Fconect.CreezConexiuneBaza();
+            Assert.True(Fbaze.ConectareBaza(con));
+            DataTable t = SqlTableLoader.MkDataTable(@"SELECT top 2 Cast(rtrim(ltrim(c.cod)) as nchar(5)) as codcli, ff.TotalCuTva as Totfact,
+                CAST(ff.NrFactura as int) as nrfact, ff.DataFactura FROM fact_Factura as ff, gstn_Cl_RaportareLunara as rl, gstn_Cl_EstimareAnuala as ea, gstn_Client as c
+                where rl.Id = ff.RaportareLunaraId and ea.Id = rl.EstimareAnualaId and c.Id = ea.ClientId and YEAR(ff.DataFactura) < 2026 order by ff.DataFactura", con);
+            Assert.Equal(new[] { typeof(string), typeof(decimal), typeof(int), typeof(DateTime) }, t.Columns.Cast<DataColumn>().Select(c => c.DataType));
+            Assert.Equal("2117 |1210.00|2501|10.11.2025\n5200 |1210.00|2503|05.12.2025",
+                string.Join("\n", t.Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2] + "|" + ((DateTime)r[3]).ToString("dd.MM.yyyy"))));
+            Fconect.CloseBaza(con);
+        }
+
+        [Fact]
+        public void Serverul_SQL_refuza_parola_gresita_si_interogarea_gresita()
+        {
+            Conecteaza("gresita");
+            Assert.Contains("Motiv : User incorect şi/sau parolă incorectă", Assert.ThrowsAny<Exception>(() => Fconect.OpenServer()).Message);
+            Conecteaza("eco");
+            SqlConnection con = Fconect.CreezConexiuneBaza();
+            string eroare = Assert.ThrowsAny<Exception>(() => SqlTableLoader.MkDataTable("select nimic from gstn_Client", con)).Message;
+            Assert.Contains("nimic", eroare);
+            Assert.EndsWith("Eroare:\rselect nimic from gstn_Client", eroare);
+            Fconect.CloseBaza(con);
+        }
+    }
+}
