@@ -35,7 +35,9 @@ namespace Teste
         /// <summary>Porneste un server (mono sau dotnet) si asteapta pana asculta pe port.</summary>
         public static Process PornesteServer(string program, string argumente, int port)
         {
-            Process p = Process.Start(new ProcessStartInfo(program, argumente) { UseShellExecute = false });
+            Process p = Process.Start(new ProcessStartInfo(program, argumente) { UseShellExecute = false, RedirectStandardOutput = true });
+            p.OutputDataReceived += (o, e) => { };
+            p.BeginOutputReadLine();
             for (int i = 0; i < 150; i++)
             {
                 try { new TcpClient("127.0.0.1", port).Close(); return p; }
@@ -113,16 +115,24 @@ namespace Teste
         static readonly FindWindowFn FindWindow = Marshal.GetDelegateForFunctionPointer<FindWindowFn>(dlsym(lib, "FindWindow"));
         static readonly SendMessageFn SendMessage = Marshal.GetDelegateForFunctionPointer<SendMessageFn>(dlsym(lib, "SendMessage"));
 
-        /// <summary>Asteapta fereastra cu titlul dat si o inchide; false daca nu apare.</summary>
-        public static bool Inchide(string titlu, int secunde = 30)
+        /// <summary>Asteapta fereastra cu titlul dat; IntPtr.Zero daca nu apare.</summary>
+        public static IntPtr Gaseste(string titlu, int secunde)
         {
             for (int i = 0; i < secunde * 10; i++)
             {
                 IntPtr f = FindWindow(null, titlu);
-                if (f != IntPtr.Zero) { SendMessage(f, 0x0010, IntPtr.Zero, IntPtr.Zero); return true; }
+                if (f != IntPtr.Zero) return f;
                 Thread.Sleep(100);
             }
-            return false;
+            return IntPtr.Zero;
+        }
+
+        /// <summary>Asteapta fereastra cu titlul dat si o inchide; false daca nu apare.</summary>
+        public static bool Inchide(string titlu, int secunde = 30)
+        {
+            IntPtr f = Gaseste(titlu, secunde);
+            if (f != IntPtr.Zero) SendMessage(f, 0x0010, IntPtr.Zero, IntPtr.Zero);
+            return f != IntPtr.Zero;
         }
     }
 }

@@ -88,10 +88,8 @@ namespace PlatitoriTVA
                     "-------------------------------- ";
 
                 mbx.Afirm(vMsj);
+                MessageBox.Show(eroare.ToString());
             }
-            // This dialog appears even when CuMesaj is false, so the full exception is always
-            // shown to the user.
-            MessageBox.Show(eroare.ToString());
         }
     }
 }

@@ -48,7 +48,7 @@ namespace PlatitoriTVA {
             mm = CalcCif * 10 % 11;
             if (mm == 10) mm = 0;
             if (DigitVerif != mm) {
-                if (FaraIntrebare) {
+                if (!FaraIntrebare) {
                     if (!mbx.Intreb("CIF eronat: (structura eronatã)!\rContinuati?")) return false;
                 } else {
                     if (CuAnunt) mbx.Afirm("Cod fiscal eronat !");

@@ -19,7 +19,7 @@ static Window cauta(Display *d, Window w, const char *titlu, int adancime)
     Window radacina, parinte, *copii = NULL, gasit = 0;
     unsigned int n = 0;
     if (!XQueryTree(d, w, &radacina, &parinte, &copii, &n)) return 0;
-    for (unsigned int i = 0; i < n && !gasit; i++) {
+    for (unsigned int i = n; i-- > 0 && !gasit;) { /* top of the stacking order first, as Windows does */
         XWindowAttributes a;
         char *nume = NULL;
         if (!XGetWindowAttributes(d, copii[i], &a) || a.map_state != IsViewable) continue;
@@ -27,7 +27,7 @@ static Window cauta(Display *d, Window w, const char *titlu, int adancime)
         if (strcmp(areNume ? nume : "", titlu) == 0 && (areNume || adancime == 1)) gasit = copii[i];
         if (nume) XFree(nume);
     }
-    for (unsigned int i = 0; i < n && !gasit && adancime == 1; i++) gasit = cauta(d, copii[i], titlu, 2);
+    for (unsigned int i = n; i-- > 0 && !gasit && adancime == 1;) gasit = cauta(d, copii[i], titlu, 2);
     if (copii) XFree(copii);
     return gasit;
 }
