@@ -9,26 +9,38 @@ using Xunit;
 
 namespace Teste
 {
-    public class EcologicTests : IClassFixture<ServerSql>
+    /// <summary>Serverul SQL al testelor si un import rulat o data, ca de utilizatori, pe o copie a firmei din stubs/Firma.</summary>
+    public class ImportRulat : IDisposable
     {
-        readonly ServerSql sql;
+        public readonly ServerSql Sql = new ServerSql();
+        public readonly string Firma = Comun.CopieFolder(Path.Combine(Comun.Radacina, "stubs/Firma"));
 
-        public EcologicTests(ServerSql sql) { this.sql = sql; }
+        public ImportRulat() { Asteapta(Porneste(Sql.Port, Firma)); }
 
-        /// <summary>Porneste Ecologic.exe ca utilizatorii, cu cele opt argumente; null daca nu s-a oprit.</summary>
-        Process Porneste(string firma, string parola = "eco", string bife = "111")
+        /// <summary>Porneste Ecologic.exe ca utilizatorii, cu cele opt argumente.</summary>
+        public static Process Porneste(int port, string firma, string parola = "eco")
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Comun.Radacina, "002_Ecologic/bin/Debug/Ecologic.exe") + "\" 127.0.0.1 " + sql.Port + " eco " + parola + " 01 2026 " + bife + " " + firma) { UseShellExecute = false };
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Comun.Radacina, "002_Ecologic/bin/Debug/Ecologic.exe") + "\" 127.0.0.1 " + port + " eco " + parola + " 01 2026 111 " + firma) { UseShellExecute = false };
             psi.EnvironmentVariables["LANG"] = "en_GB.UTF-8";
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(psi);
         }
 
-        static void Asteapta(Process p)
+        public static void Asteapta(Process p)
         {
             Assert.True(p.WaitForExit(90000), "Ecologic nu s-a oprit");
             Assert.Equal(0, p.ExitCode);
         }
+
+        public void Dispose() { Sql.Dispose(); }
+    }
+
+    public class EcologicTests : IClassFixture<ImportRulat>
+    {
+        readonly ImportRulat import;
+        readonly string firma;
+
+        public EcologicTests(ImportRulat import) { this.import = import; firma = import.Firma; }
 
         static DataTable Tabel(string folder, string sql) { return Ecologic.ImportDBF.Import(folder, sql); }
 
@@ -37,37 +49,47 @@ namespace Teste
             return string.Join("\n", t.Rows.Cast<DataRow>().Select(r => string.Join("|", coloane.Select(c => r[c].ToString().Trim()))));
         }
 
-        [Fact]
-        public void Importul_aduce_clientii_facturile_si_incasarile_iar_a_doua_rulare_nimic()
-        {
-            string firma = Comun.CopieFolder(Path.Combine(Comun.Radacina, "stubs/Firma"));
-            Asteapta(Porneste(firma));
+        const string Incasari = "select id_incas, id_fact, valoare, codclinc from inca2026 order by id_incas, valoare";
+        const string IncasariAsteptate = "a0000000-0000-0000-0000-000000000000|f0000000-0000-0000-0000-000000000005|400.00|\n"
+            + "a0000000-0000-0000-0000-000000000001|f0000000-0000-0000-0000-000000000002|590.00|\n"
+            + "a0000000-0000-0000-0000-000000000001|f0000000-0000-0000-0000-000000000001|1210.00|\n"
+            + "a0000000-0000-0000-0000-000000000002|f0000000-0000-0000-0000-000000002504|300.00|\n"
+            + "a0000000-0000-0000-0000-000000000003||700.00|5200\n"
+            + "a0000000-0000-0000-0000-000000000004||150.00|4100";
 
+        [Fact]
+        public void Importul_adauga_clientii_noi_si_localitatile_lipsa()
+        {
             Assert.Equal("2117|ALFA SRL|SECTOR 3|2|40|14399840\n4100|GAMA SA|CLUJ-NAPOCA|3|12|12345\n5200|BETA SRL|FLORESTI|0|12|18547290",
                 Randuri(Tabel(firma, "select * from client order by codcli"), "codcli", "dencli", "localit", "codlocal", "codjudet", "nofisc"));
             Assert.Equal("4|FLORESTI", Randuri(Tabel(firma + "gest/", "select * from localit where codlocal > 3"), "codlocal", "numelocal"));
+        }
 
+        [Fact]
+        public void Importul_adauga_facturile_si_liniile_lor()
+        {
             Assert.Equal("2502|SOLD|D|605.00|N|2\n2503|SOLD|N|0.00|N|1\n2504|SOLD|N|0.00|N|3\n"
                 + "1|FDT|D|1210.00|N|7\n2|FDT|D|500.00|N|6\n4|FDT|N|0.00|N|4\n5|FDT|D|400.00|N|5\n3|FDR|N|0.00|D|8",
                 Randuri(Tabel(firma + "gest/", "select * from fact2026 order by tipdoc desc, nrfact"), "nrfact", "tipdoc", "achitat", "platit", "retur", "coddoc"));
             Assert.Equal("101|ctr. seria AB12 pentru ianuarie/2026|704|704.1|21|1000.00\n102|ctr. seria CD34 pentru februarie|706|706.1|21|413.22\n"
                 + "104||419||21|-1000.00\n103||419||21|100.00\n101|ctr. seria AB12 pentru decembrie|704|704.1|21|330.58",
                 Randuri(Tabel(firma + "gest/", "select * from lfac2026 order by id_fact"), "coddiv", "obsart", "contvenit", "anlvenit", "cotatva", "valoare"));
+        }
 
-            string incasari = "select id_incas, id_fact, valoare, codclinc from inca2026 order by id_incas, valoare";
-            string asteptat = "a0000000-0000-0000-0000-000000000000|f0000000-0000-0000-0000-000000000005|400.00|\n"
-                + "a0000000-0000-0000-0000-000000000001|f0000000-0000-0000-0000-000000000002|590.00|\n"
-                + "a0000000-0000-0000-0000-000000000001|f0000000-0000-0000-0000-000000000001|1210.00|\n"
-                + "a0000000-0000-0000-0000-000000000002|f0000000-0000-0000-0000-000000002504|300.00|\n"
-                + "a0000000-0000-0000-0000-000000000003||700.00|5200\n"
-                + "a0000000-0000-0000-0000-000000000004||150.00|4100";
-            Assert.Equal(asteptat, Randuri(Tabel(firma, incasari), "id_incas", "id_fact", "valoare", "codclinc"));
+        [Fact]
+        public void Importul_aduce_incasarile_cu_plusul_pe_ultimul_rand_si_avansurile()
+        {
+            Assert.Equal(IncasariAsteptate, Randuri(Tabel(firma, Incasari), "id_incas", "id_fact", "valoare", "codclinc"));
+        }
 
-            Asteapta(Porneste(firma));
+        [Fact]
+        public void A_doua_rulare_nu_adauga_nimic()
+        {
+            ImportRulat.Asteapta(ImportRulat.Porneste(import.Sql.Port, firma));
             Assert.Equal(3, Tabel(firma, "select * from client").Rows.Count);
             Assert.Equal(8, Tabel(firma + "gest/", "select * from fact2026").Rows.Count);
             Assert.Equal(5, Tabel(firma + "gest/", "select * from lfac2026").Rows.Count);
-            Assert.Equal(asteptat, Randuri(Tabel(firma, incasari), "id_incas", "id_fact", "valoare", "codclinc"));
+            Assert.Equal(IncasariAsteptate, Randuri(Tabel(firma, Incasari), "id_incas", "id_fact", "valoare", "codclinc"));
         }
 
         /// <summary>Un mesaj cu titlul dat apare, e inchis, programul se opreste si nu a importat nimic.</summary>
@@ -75,9 +97,9 @@ namespace Teste
         {
             string firma = Comun.CopieFolder(Path.Combine(Comun.Radacina, "stubs/Firma"));
             strica(firma);
-            Process p = Porneste(firma, parola);
+            Process p = ImportRulat.Porneste(import.Sql.Port, firma, parola);
             Assert.True(Ferestre.Inchide(titlu, 60), "lipseste mesajul '" + titlu + "'");
-            Asteapta(p);
+            ImportRulat.Asteapta(p);
             Assert.Single(Tabel(firma, "select * from client").Rows);
         }
 
@@ -93,7 +115,7 @@ namespace Teste
         void Conecteaza(string parola)
         {
             Vpb.NumeServer = "127.0.0.1";
-            Vpb.PortServer = sql.Port.ToString();
+            Vpb.PortServer = import.Sql.Port.ToString();
             Vpb.UserServer = "eco";
             Vpb.ParolaServer = parola;
             Vpb.ConexiuneServer = null;
