@@ -161,9 +161,8 @@ namespace System.Data.OleDb
                 default:
                     if (v == null) { s = new string(' ', c.Lungime); break; }
                     decimal d;
-                    if (v is string ? !decimal.TryParse((string)v, NumberStyles.Float, CultureInfo.InvariantCulture, out d) : (v is bool || v is DateTime))
+                    if (v is bool || v is DateTime || !decimal.TryParse(Convert.ToString(v, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                         throw new OleDbException(OleDbException.Sintaxa, "Data type mismatch.");
-                    d = Convert.ToDecimal(v, CultureInfo.InvariantCulture);
                     s = Math.Round(d, c.Zecimale).ToString("F" + c.Zecimale, CultureInfo.InvariantCulture).PadLeft(c.Lungime);
                     if (s.Length > c.Lungime) throw new OleDbException(OleDbException.Sintaxa, "Numeric overflow. Data was lost.");
                     break;
