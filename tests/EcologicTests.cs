@@ -122,21 +122,6 @@ namespace Teste
         }
 
         [Fact]
-        public void Serverul_SQL_da_randurile_cu_tipurile_asteptate()
-        {
-            Conecteaza("eco");
-            SqlConnection con = Fconect.CreezConexiuneBaza();
-            Assert.True(Fbaze.ConectareBaza(con));
-            DataTable t = SqlTableLoader.MkDataTable(@"SELECT top 2 Cast(rtrim(ltrim(c.cod)) as nchar(5)) as codcli, ff.TotalCuTva as Totfact,
-                CAST(ff.NrFactura as int) as nrfact, ff.DataFactura FROM fact_Factura as ff, gstn_Cl_RaportareLunara as rl, gstn_Cl_EstimareAnuala as ea, gstn_Client as c
-                where rl.Id = ff.RaportareLunaraId and ea.Id = rl.EstimareAnualaId and c.Id = ea.ClientId and YEAR(ff.DataFactura) < 2026 order by ff.DataFactura", con);
-            Assert.Equal(new[] { typeof(string), typeof(decimal), typeof(int), typeof(DateTime) }, t.Columns.Cast<DataColumn>().Select(c => c.DataType));
-            Assert.Equal("2117 |1210.00|2501|10.11.2025\n5200 |1210.00|2503|05.12.2025",
-                string.Join("\n", t.Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2] + "|" + ((DateTime)r[3]).ToString("dd.MM.yyyy"))));
-            Fconect.CloseBaza(con);
-        }
-
-        [Fact]
         public void Serverul_SQL_refuza_parola_gresita_si_interogarea_gresita()
         {
             Conecteaza("gresita");

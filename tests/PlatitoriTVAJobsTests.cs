@@ -93,6 +93,12 @@ namespace Teste
             Assert.True(PlatitoriTVA.ImportDBF.Export(folder, "insert into localit (codlocal, numelocal) values (7, 'TURDA')\n\ninsert into localit (codlocal, numelocal) values (8, 'DEJ')"));
             DataTable t = PlatitoriTVA.ImportDBF.Import(folder, "select numelocal from localit where codlocal > 6 order by numelocal");
             Assert.Equal(new[] { "DEJ", "TURDA" }, t.Rows.Cast<DataRow>().Select(r => r[0].ToString().TrimEnd()));
+            // On a provider error Export shows it in a message box: here none may come.
+            bool scris = false;
+            Assert.Equal(new[] { false }, CuDialoguri(folder, () => scris = PlatitoriTVA.ImportDBF.Export(folder, "update localit set numelocal = 'GHERLA' where codlocal = 8"), () => Ferestre.Inchide("", 3)));
+            Assert.True(scris);
+            t = PlatitoriTVA.ImportDBF.Import(folder, "select codlocal, numelocal from localit where codlocal > 6 order by codlocal");
+            Assert.Equal(new[] { "7 TURDA", "8 GHERLA" }, t.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1].ToString().TrimEnd()));
         }
 
         [Fact]
@@ -141,14 +147,17 @@ namespace Teste
             Assert.Equal(new[] { true }, CuDialoguri(Comun.TempFolder(), () => rez = fsoft.IsInstalledVFPoledb(), () => Ferestre.Inchide("Intrebare", 20)));
             Assert.False(rez);
 
-            Directory.CreateDirectory(Path.Combine(web.Descarcari, "programe"));
-            File.WriteAllText(Path.Combine(web.Descarcari, "programe/VFPOLEDBSetup.msi"), "kit");
             string folder = Comun.TempFolder();
             IWebProxy proxy = WebRequest.DefaultWebProxy;
             Environment.SetEnvironmentVariable("http_proxy", web.Adresa);
             WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
             try
             {
+                // Yes; the site has no kit yet: the dialog says that the download failed.
+                Assert.Equal(new[] { true, true }, CuDialoguri(folder, () => rez = fsoft.IsInstalledVFPoledb(), () => ApasaEnter("Intrebare"), () => Ferestre.Inchide("Atentie", 30)));
+                Assert.False(rez);
+                Directory.CreateDirectory(Path.Combine(web.Descarcari, "programe"));
+                File.WriteAllText(Path.Combine(web.Descarcari, "programe/VFPOLEDBSetup.msi"), "kit");
                 // Yes; then the kit, which does not start here, gives an error message.
                 Assert.Equal(new[] { true, true }, CuDialoguri(folder, () => rez = fsoft.IsInstalledVFPoledb(), () => ApasaEnter("Intrebare"), () => Ferestre.Inchide("", 30)));
             }
@@ -165,7 +174,14 @@ namespace Teste
         public void TestMemorie_si_TestCPU()
         {
             Assert.Matches(@"^\d+ Mb$", ftest.TestMemorie());
-            Assert.Matches(@"^CPU Usage: \d+%$", ftest.TestCPU());
+            bool gata = false;
+            Thread[] ocupate = Enumerable.Range(0, Environment.ProcessorCount).Select(i => new Thread(() => { while (!Volatile.Read(ref gata)) { } })).ToArray();
+            foreach (Thread t in ocupate) t.Start();
+            string cpu = ftest.TestCPU();
+            Volatile.Write(ref gata, true);
+            foreach (Thread t in ocupate) t.Join();
+            Assert.Matches(@"^CPU Usage: \d+%$", cpu);
+            Assert.NotEqual("CPU Usage: 0%", cpu);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -46,6 +47,21 @@ namespace Teste
         public void GetFirme_intoarce_firmele_gasite_cu_starea_tva()
         {
             Assert.Equal("14399840=true@2026-12-13;18547290=false@2026-12-13", GetFirme(web.Adresa + "/PlatitorTvaRest/api/v8/ws/tva", 14399840, 99999999, 18547290));
+        }
+
+        [Fact]
+        public void Exemplu_verifica_CUI_urile_si_le_arata_pe_cele_negasite()
+        {
+            string folder = Comun.CopieFolder(Path.Combine(Comun.Radacina, "003_PlatitoriTVA/Exemplu/bin/Debug"));
+            File.WriteAllText(folder + "Exemplu.exe.config", "<configuration><appSettings><add key=\"AdresaAnafTva\" value=\"" + web.Adresa + "/PlatitorTvaRest/api/v8/ws/tva\"/></appSettings></configuration>");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "Exemplu.exe RO14399840 14399841 24681350 18547290") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+            Process p = Process.Start(psi);
+            string iesire = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(30000));
+            string azi = DateTime.Today.ToString("yyyy-MM-dd");
+            Assert.Equal(new[] { "14399841: cod fiscal eronat", "14399840 " + azi + ": platitor TVA", "18547290 " + azi + ": neplatitor TVA", "24681350: negasit la ANAF" },
+                iesire.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(0, p.ExitCode);
         }
 
         /// <summary>Raspunsul unui server al testului, cu codul si corpul date.</summary>

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using PlatitoriTVA;
 
 namespace Exemplu
 {
     /// <summary>
     /// Exemplul bibliotecii: verifica CUI-urile din linia de comanda (ftest.TestCIF), cere starea TVA
-    /// a celor bune la ANAF (ANAFReTVA.GetFirme), o scrie si o arata cu braudbf.braus.
+    /// a celor bune la ANAF (ANAFReTVA.GetFirme), o scrie (si CUI-urile negasite) si o arata cu braudbf.braus.
     /// </summary>
     internal static class Program
     {
@@ -19,7 +20,7 @@ namespace Exemplu
             foreach (string cui in args)
             {
                 if (ftest.TestCIF(cui, true, false))
-                    cereri.Add(new Request { cui = long.Parse(cui), data = azi });
+                    cereri.Add(new Request { cui = long.Parse(new string(cui.Where(char.IsDigit).ToArray())), data = azi });
                 else
                     Console.WriteLine(cui + ": cod fiscal eronat");
             }
@@ -30,12 +31,15 @@ namespace Exemplu
             tabel.Columns.Add("tva", typeof(string));
             try
             {
-                foreach (FirmaComplet f in ANAFReTVA.GetFirme(cereri))
+                List<FirmaComplet> firme = ANAFReTVA.GetFirme(cereri);
+                foreach (FirmaComplet f in firme)
                 {
                     string tva = f.inregistrare_scop_Tva.scptva.ToLower() == "true" ? "platitor TVA" : "neplatitor TVA";
                     Console.WriteLine(f.date_generale.cui + " " + f.date_generale.data + ": " + tva);
                     tabel.Rows.Add(f.date_generale.cui, f.date_generale.data, tva);
                 }
+                foreach (Request r in cereri.Where(r => !firme.Any(f => f.date_generale.cui == r.cui)))
+                    Console.WriteLine(r.cui + ": negasit la ANAF");
             }
             catch (Exception ex)
             {

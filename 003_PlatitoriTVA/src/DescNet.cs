@@ -6,17 +6,18 @@ using System.Windows.Forms;
 namespace PlatitoriTVA {
     /// <summary>
     /// Descarca site + folder + fisier in folderul de destinatie, cu bara de progres, si se inchide.
-    /// PassNuiNet: site-ul nu poate fi contactat; PassDEsuat: descarcarea a esuat altfel.
+    /// PassNuiNet: site-ul nu poate fi contactat; PassDEsuat: descarcarea a esuat altfel; amandoua anuntate cu mbx.Afirm.
     /// </summary>
     public class DescNet : Form {
         public bool PassNuiNet;
         public bool PassDEsuat;
         private readonly ProgressBar progres = new ProgressBar();
-        private readonly string adresa, destinatie;
+        private readonly string adresa, destinatie, site, fisier;
 
         public DescNet(string Site, string Folder, string NumeFisier, string FolderDestinatie) {
             adresa = Site + Folder + NumeFisier;
             destinatie = FolderDestinatie + NumeFisier;
+            site = Site; fisier = NumeFisier;
             progres.Dock = DockStyle.Fill;
             Controls.Add(progres);
             Text = "Descarcare " + NumeFisier;
@@ -39,6 +40,7 @@ namespace PlatitoriTVA {
                     PassNuiNet = true;
                 else
                     PassDEsuat = true;
+                mbx.Afirm(PassNuiNet ? "Nu se poate contacta site-ul [" + site + "] !" : "Descărcarea fişierului [" + fisier + "] a eşuat !");
             }
             Close();
         }

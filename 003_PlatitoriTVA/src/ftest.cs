@@ -20,6 +20,7 @@ namespace PlatitoriTVA {
 
         public static string TestCPU() {
             var witn = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
+            witn.NextValue(); System.Threading.Thread.Sleep(1000);
             return @"CPU Usage: " + Convert.ToInt32(witn.NextValue()).ToString() + "%";
         }
 

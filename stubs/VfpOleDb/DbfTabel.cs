@@ -1,6 +1,6 @@
 // Stand-in for the Visual FoxPro OLE DB provider (see OleDb.cs): one FoxPro/dBase table file.
 // Header, field descriptors (C, N, F, D, L, I), deleted flag, Windows-1250 text; appending a record
-// updates the record count in the header, DELETE marks a record with '*'.
+// updates the record count in the header, DELETE marks a record with '*', UPDATE rewrites fields in place.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -127,6 +127,21 @@ namespace System.Data.OleDb
                 fs.Position = 4;
                 fs.Write(BitConverter.GetBytes(nrInreg), 0, 4);
             }
+        }
+
+        // Rewrites the given fields of the given records; all values are encoded before anything is written.
+        public void Modifica(Dictionary<int, Dictionary<DbfCamp, object>> valori)
+        {
+            List<KeyValuePair<long, byte[]>> scrieri = new List<KeyValuePair<long, byte[]>>();
+            foreach (KeyValuePair<int, Dictionary<DbfCamp, object>> inreg in valori)
+                foreach (KeyValuePair<DbfCamp, object> kv in inreg.Value)
+                    scrieri.Add(new KeyValuePair<long, byte[]>(lungAntet + (long)inreg.Key * lungInreg + kv.Key.Deplasare, Codifica(kv.Key, kv.Value)));
+            using (FileStream fs = Scrie())
+                foreach (KeyValuePair<long, byte[]> s in scrieri)
+                {
+                    fs.Position = s.Key;
+                    fs.Write(s.Value, 0, s.Value.Length);
+                }
         }
 
         public void Sterge(List<int> inregistrari)

@@ -1,6 +1,7 @@
 // Stand-in for the Visual FoxPro OLE DB provider (see OleDb.cs): the FoxPro SQL that the programs
 // send. SELECT (*, columns, expressions AS alias, MAX, SUM) FROM one table [WHERE] [GROUP BY]
-// [ORDER BY .. ASC|DESC]; INSERT INTO t (columns) VALUES (..); DELETE FROM t [WHERE]; the session
+// [ORDER BY .. ASC|DESC]; INSERT INTO t (columns) VALUES (..); DELETE FROM t [WHERE];
+// UPDATE t SET column = expression [, ..] [WHERE]; the session
 // commands "set ..." and "flock()" are accepted. Deleted records are not returned.
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,6 +78,7 @@ namespace System.Data.OleDb
             poz = 0;
             if (Este("insert")) return Insereaza();
             if (Este("delete")) return StergeInreg();
+            if (Este("update")) return Actualizeaza();
             if (Este("select")) return Selecteaza().Rows.Count;
             Eroare("Command not recognized.");
             return 0;
@@ -116,6 +118,26 @@ namespace System.Data.OleDb
             foreach (int i in Inregistrari(cond)) sterse.Add(i);
             tabel.Sterge(sterse);
             return sterse.Count;
+        }
+
+        int Actualizeaza()
+        {
+            tabel = DbfTabel.Deschide(folder, Nume(), true);
+            Cere("set");
+            List<KeyValuePair<DbfCamp, Ex>> atribuiri = new List<KeyValuePair<DbfCamp, Ex>>();
+            do
+            {
+                DbfCamp c = tabel.Camp(Nume());
+                Cere("=");
+                atribuiri.Add(new KeyValuePair<DbfCamp, Ex>(c, Expresie()));
+            } while (Este(","));
+            Ex cond = Este("where") ? Expresie() : null;
+            if (Urm != "") Eroare("Unexpected '" + Urm + "'.");
+            Dictionary<int, Dictionary<DbfCamp, object>> noi = new Dictionary<int, Dictionary<DbfCamp, object>>();
+            foreach (int i in Inregistrari(cond))
+                noi[i] = atribuiri.ToDictionary(a => a.Key, a => { object v = a.Value.Ev(new Ctx { Inreg = i }); return v == DBNull.Value ? null : v; });
+            tabel.Modifica(noi);
+            return noi.Count;
         }
 
         IEnumerable<int> Inregistrari(Ex cond)
