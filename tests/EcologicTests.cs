@@ -4,6 +4,8 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using Ecologic;
 using Xunit;
 
@@ -60,7 +62,7 @@ namespace Teste
         [Fact]
         public void Importul_adauga_clientii_noi_si_localitatile_lipsa()
         {
-            Assert.Equal("2117|ALFA SRL|SECTOR 3|2|40|14399840\n4100|GAMA SA|CLUJ-NAPOCA|3|12|12345\n5200|BETA SRL|FLORESTI|0|12|18547290",
+            Assert.Equal("2117|ALFA SRL|SECTOR 3|2|40|14399840\n4100|GAMA SA|CLUJ-NAPOCA|3|12|12345\n5200|BETA SRL|FLORESTI|4|12|18547290",
                 Randuri(Tabel(firma, "select * from client order by codcli"), "codcli", "dencli", "localit", "codlocal", "codjudet", "nofisc"));
             Assert.Equal("4|FLORESTI", Randuri(Tabel(firma + "gest/", "select * from localit where codlocal > 3"), "codlocal", "numelocal"));
         }
@@ -69,11 +71,11 @@ namespace Teste
         public void Importul_adauga_facturile_si_liniile_lor()
         {
             Assert.Equal("2502|SOLD|D|605.00|N|2\n2503|SOLD|N|0.00|N|1\n2504|SOLD|N|0.00|N|3\n"
-                + "1|FDT|D|1210.00|N|7\n2|FDT|D|500.00|N|6\n4|FDT|N|0.00|N|4\n5|FDT|D|400.00|N|5\n3|FDR|N|0.00|D|8",
+                + "1|FDT|D|1210.00|N|5\n2|FDT|D|500.00|N|6\n4|FDT|N|0.00|N|8\n5|FDT|D|400.00|N|4\n3|FDR|N|0.00|D|7",
                 Randuri(Tabel(firma + "gest/", "select * from fact2026 order by tipdoc desc, nrfact"), "nrfact", "tipdoc", "achitat", "platit", "retur", "coddoc"));
-            Assert.Equal("101|ctr. seria AB12 pentru ianuarie/2026|704|704.1|21|1000.00\n102|ctr. seria CD34 pentru februarie|706|706.1|21|413.22\n"
-                + "104||419||21|-1000.00\n103||419||21|100.00\n101|ctr. seria AB12 pentru decembrie|704|704.1|21|330.58",
-                Randuri(Tabel(firma + "gest/", "select * from lfac2026 order by id_fact"), "coddiv", "obsart", "contvenit", "anlvenit", "cotatva", "valoare"));
+            Assert.Equal("101|ctr. seria AB12 pentru ianuarie/2026|704|704.1|21|1000.00\n101||704|704.1|21|50.00\n102|ctr. seria CD34 pentru februarie|706|706.1|21|413.22\n"
+                + "104||419||21|-1000.00\n102|ctr. seria EF56 pentru martie|706|706.1|21|20.00\n103||419||21|100.00\n101|ctr. seria AB12 pentru decembrie|704|704.1|21|330.58",
+                Randuri(Tabel(firma + "gest/", "select * from lfac2026 order by id_fact, valoare"), "coddiv", "obsart", "contvenit", "anlvenit", "cotatva", "valoare"));
         }
 
         [Fact]
@@ -85,10 +87,13 @@ namespace Teste
         [Fact]
         public void A_doua_rulare_nu_adauga_nimic()
         {
+            string randuriInca = Randuri(Tabel(firma, "select nrunic, id_incas from inca2026"), "nrunic", "id_incas");
             ImportRulat.Asteapta(ImportRulat.Porneste(import.Sql.Port, firma));
+            // Incasarile din anul trecut raman, nesterse si neadaugate din nou.
+            Assert.Equal(randuriInca, Randuri(Tabel(firma, "select nrunic, id_incas from inca2026"), "nrunic", "id_incas"));
             Assert.Equal(3, Tabel(firma, "select * from client").Rows.Count);
             Assert.Equal(8, Tabel(firma + "gest/", "select * from fact2026").Rows.Count);
-            Assert.Equal(5, Tabel(firma + "gest/", "select * from lfac2026").Rows.Count);
+            Assert.Equal(7, Tabel(firma + "gest/", "select * from lfac2026").Rows.Count);
             Assert.Equal(IncasariAsteptate, Randuri(Tabel(firma, Incasari), "id_incas", "id_fact", "valoare", "codclinc"));
         }
 
@@ -110,6 +115,31 @@ namespace Teste
             Refuza(f => File.Copy(f + "gest/lfac2026.dbf", f + "gest/fact2026.dbf", true), "");
             Refuza(f => Ecologic.ImportDBF.Export(f + "gest/", "delete from divven where coddiv <> 101"), "");
             Refuza(f => { }, "Eroare", "gresita");
+        }
+
+        [Fact]
+        public void Contul_implicit_al_serverului_e_in_config_nu_in_program()
+        {
+            string exe = Path.Combine(Comun.Radacina, "002_Ecologic/bin/Debug/Ecologic.exe");
+            Encoding octeti = Encoding.GetEncoding(28591);
+            Assert.DoesNotContain(octeti.GetString(Encoding.Unicode.GetBytes("<db-password>")), octeti.GetString(File.ReadAllBytes(exe)));
+            Assert.Equal("<db-password>", System.Configuration.ConfigurationManager.OpenExeConfiguration(exe).AppSettings.Settings["ParolaServer"].Value);
+        }
+
+        [Fact]
+        public void Mesajul_inchis_inainte_de_termen_nu_inchide_mesajul_urmator()
+        {
+            // user32 (stubs/user32) langa Ecologic.exe al testelor, pentru ceasul mesajului.
+            File.Copy(Path.Combine(Comun.Radacina, "002_Ecologic/bin/Debug/libuser32.dll.so"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libuser32.dll.so"), true);
+            bool[] continua = { true, true };
+            Assert.Equal(new[] { true, true }, PlatitoriTVAJobsTests.CuDialoguri(Comun.TempFolder(), () =>
+            {
+                AutoClosingMessageBox.Show("Continuati?", "Proba", 3000);
+                continua[0] = AutoClosingMessageBox.Continua;
+                AutoClosingMessageBox.Show("Continuati?", "Proba", 60000);
+                continua[1] = AutoClosingMessageBox.Continua;
+            }, () => Ferestre.Inchide("Proba", 20), () => { Thread.Sleep(5000); return Ferestre.Inchide("Proba", 1); }));
+            Assert.Equal(new[] { false, false }, continua);
         }
 
         void Conecteaza(string parola)

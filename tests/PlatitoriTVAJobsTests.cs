@@ -35,7 +35,7 @@ namespace Teste
         }
 
         /// <summary>Ruleaza actiunea pe firul de interfata, in folderul dat; un alt fir raspunde dialogurilor, pe rand.</summary>
-        static bool[] CuDialoguri(string folder, Action actiune, params Func<bool>[] raspunsuri)
+        internal static bool[] CuDialoguri(string folder, Action actiune, params Func<bool>[] raspunsuri)
         {
             string vechi = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(folder);
@@ -84,6 +84,8 @@ namespace Teste
             Assert.True(ftest.vercnp("1800101420010"));
             Assert.False(ftest.vercnp("1800101420011"));
             Assert.False(ftest.vercnp("180010142001"));
+            Assert.True(ftest.vercnp(" 1800101420010 "));
+            Assert.False(ftest.vercnp("18001014200A0"));
         }
 
         [Fact]
@@ -158,7 +160,7 @@ namespace Teste
                 Assert.False(rez);
                 Directory.CreateDirectory(Path.Combine(web.Descarcari, "programe"));
                 File.WriteAllText(Path.Combine(web.Descarcari, "programe/VFPOLEDBSetup.msi"), "kit");
-                // Yes; then the kit, which does not start here, gives an error message.
+                // Yes; then the kit, which does not start here, gives an error message: not installed.
                 Assert.Equal(new[] { true, true }, CuDialoguri(folder, () => rez = fsoft.IsInstalledVFPoledb(), () => ApasaEnter("Intrebare"), () => Ferestre.Inchide("", 30)));
             }
             finally
@@ -166,7 +168,7 @@ namespace Teste
                 Environment.SetEnvironmentVariable("http_proxy", null);
                 WebRequest.DefaultWebProxy = proxy;
             }
-            Assert.True(rez);
+            Assert.False(rez);
             Assert.Equal("kit", File.ReadAllText(folder + @"\VFPOLEDBSetup.msi"));
         }
 
@@ -195,6 +197,7 @@ namespace Teste
             Assert.Equal("20261213", fsir.dtos(new DateTime(2026, 12, 13)));
             Assert.True(fsir.inlist("b", "a,b,c"));
             Assert.False(fsir.inlist("d", "a,b,c"));
+            Assert.Equal(-1, fsir.PozChar("abc", 'x'));
             Assert.Equal("**ab**", fsir.CentrareText("ab", 6, '*'));
             Assert.True(fsir.EmailValabil("ana@firma.ro"));
             Assert.False(fsir.EmailValabil("ana firma.ro"));

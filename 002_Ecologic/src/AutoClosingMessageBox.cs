@@ -47,6 +47,9 @@ namespace Ecologic {
             
             }
 
+            // The box is closed: its timer must not fire on a later box with the same caption.
+            // Used here, the timer also stays referenced, and so alive, while the box is shown.
+            _timeoutTimer.Dispose();
             // A timer close sets iesefortat, so Continua is true even when the closed box reports
             // Cancel.
             continua = iesefortat || (dgresult == DialogResult.OK);

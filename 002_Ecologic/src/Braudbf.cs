@@ -12,7 +12,7 @@ namespace Ecologic {
         /// </summary>
         public static void Braus(DataTable tabelbrow) {
 
-            fbraus braus = new fbraus(tabelbrow);
+            using fbraus braus = new fbraus(tabelbrow);
             braus.ShowDialog();
         }
     }

@@ -166,14 +166,14 @@ namespace Ecologic {
             return Nr;
         }
         /// <summary>
-        /// A miss also returns 0, the same as a match at index 0.
+        /// A miss returns -1.
         /// </summary>
         public static int PozChar(string Sir, Char car) {
             for (int i = 0; i < Sir.Length; i++) {
                 if (car == Sir[i])
                     return i;
             }
-            return 0;
+            return -1;
         }
         public static DateTime StrToDate(string Sir) {
             // "d" is the current culture's short-date pattern, so the accepted input depends on
@@ -221,7 +221,6 @@ namespace Ecologic {
         /// error. Otherwise the input is checked as dd/MM/yyyy and rewritten in place.
         /// </summary>
         public static string DateRoToUs(ref string datatara, bool dataRo, ref string meserr) {
-        dataRo = true;
             if (datatara.Trim().Contains("/  /") || datatara.Trim().Contains(".  .")) {
                 datatara = "NULL";
                 return "";
@@ -237,7 +236,7 @@ namespace Ecologic {
             else {  //RO
                 datatip = "yyyy-MM-dd";
             }
-            DateTime dt = DateTime.Parse(datatara);
+            DateTime dt = DateTime.ParseExact(datatara, "dd/MM/yyyy", new System.Globalization.CultureInfo("ro-RO"));
             datatara = dt.ToString(datatip);
             return "";
         }
@@ -352,7 +351,7 @@ namespace Ecologic {
             int len = CEEXPR.Trim().Length;
             string Y = "";
             for (int i = 1; i <= len; i++) {
-                Y = Y + CEEXPR.Substring(len - i, 1);
+                Y = Y + CEEXPR.Trim().Substring(len - i, 1);
             }
             return Y;
         }
@@ -380,9 +379,9 @@ namespace Ecologic {
         /// the right of a 32x1 strip. The text is drawn right-aligned there with a '|' marker.
         /// </summary>
         public static int MasorLungimeSir(Graphics graphics, string text, Font font) {
-            Bitmap MyBmap = new Bitmap(32, 1, graphics);
+            using Bitmap MyBmap = new Bitmap(32, 1, graphics);
             SizeF MySize = graphics.MeasureString(text, font);
-            Graphics oGraphics = Graphics.FromImage(MyBmap);
+            using Graphics oGraphics = Graphics.FromImage(MyBmap);
             int lungTxt = (int)MySize.Width;
             if (oGraphics != null) {
                 oGraphics.Clear(Color.White);

@@ -70,7 +70,7 @@ namespace Ecologic {
             string strReturnValue;
 
             switch (type) {
-                case 10:
+                case 20:
                     strReturnValue = "BigInt";
                     break;
                 case 128:
@@ -173,9 +173,10 @@ namespace Ecologic {
                     con1.Fill(tb);
                 }
                 catch (OleDbException EX) {
-                    // TratezEroare always throws, so its exception replaces the OleDbException.
-                    TratezEroare(EX.ToString());
+                    // TratezEroare always throws, so its exception replaces the OleDbException;
+                    // the connection is closed before it.
                     con.Close();
+                    TratezEroare(EX.ToString());
                     throw;
                     
                 }
@@ -229,8 +230,8 @@ namespace Ecologic {
                     }
                 }
                 catch (OleDbException EX) {
-                    TratezEroare(EX.ToString());
                     con.Close();
+                    TratezEroare(EX.ToString());
                     throw;
                 }
 

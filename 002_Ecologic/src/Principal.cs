@@ -304,7 +304,8 @@ namespace Ecologic
                                 rclient["localit"] = rclient["localit"].ToString().Replace("SECTORUL", "SECTOR").Trim();
                             }
                             // Apostrophes are doubled for the Select filter syntax. The first
-                            // matching locality is used, and with no match codlocal stays 0.
+                            // matching locality is used. With no match codlocal stays 0 until the
+                            // locality is added below.
                             DataRow[] foundRowsll = dtLocal.Select("trim(numelocal) = '" + rclient["localit"].ToString().Trim().Replace("'", "''") + "'");
                             rclient["codlocal"] = 0;
                             if (foundRowsll.Any()) rclient["codlocal"] = foundRowsll[0]["codlocal"];
@@ -331,6 +332,8 @@ namespace Ecologic
                             {
                                 maxvallocalit++;
                                 rnoiploc["codlocal"] = maxvallocalit;
+                                // The clients of the new locality take its code.
+                                foreach (DataRow rcl in faraloc1.Where(r => r["localit"].ToString() == rnoiploc["numelocal"].ToString())) rcl["codlocal"] = maxvallocalit;
                             }
 
                             InsertIntoDBF(dtNoipLoc, "localit", "Select * from localit where .f.", Vpb.AdresaFirma + @"gest\");
@@ -457,8 +460,11 @@ namespace Ecologic
 
                     if (dtlocfD.Rows.Count > 0)
                     {
-                        dtlocfD.DefaultView.Sort = "datafact,nrfact";
+                        // datafact is dd.MM.yyyy text: the invoices are numbered in the order of its date.
+                        dtlocfD.Columns.Add("datasort", typeof(string), "SUBSTRING(datafact,7,4)+SUBSTRING(datafact,4,2)+SUBSTRING(datafact,1,2)");
+                        dtlocfD.DefaultView.Sort = "datasort,nrfact";
                         dtlocfD = dtlocfD.DefaultView.ToTable();
+                        dtlocfD.Columns.Remove("datasort");
                         dtlocfD.Columns.Add("coddoc", typeof(int));
                         dtlocfD.Columns.Add("platit", typeof(decimal));
                         dtlocfD.Columns.Add("codjtva", typeof(int));
@@ -525,8 +531,11 @@ namespace Ecologic
 
                     if (dtlocfF.Rows.Count > 0)
                     {
-                        dtlocfF.DefaultView.Sort = "datafact,nrfact";
+                        // datafact is dd.MM.yyyy text: the invoices are numbered in the order of its date.
+                        dtlocfF.Columns.Add("datasort", typeof(string), "SUBSTRING(datafact,7,4)+SUBSTRING(datafact,4,2)+SUBSTRING(datafact,1,2)");
+                        dtlocfF.DefaultView.Sort = "datasort,nrfact";
                         dtlocfF = dtlocfF.DefaultView.ToTable();
+                        dtlocfF.Columns.Remove("datasort");
                         dtlocfF.Columns.Add("coddoc", typeof(int));
                         dtlocfF.Columns.Add("platit", typeof(decimal));
                         dtlocfF.Columns.Add("codjtva", typeof(int));
@@ -629,17 +638,17 @@ namespace Ecologic
 
                                 untctr = rdev55["DenumireProdusServiciu"].ToString().Trim();
 
-                                if ((rdev55["TipFacturaDetaliu"].ToString() == "1") || (rdev55["TipFacturaDetaliu"].ToString() == "3"))
+                                if (((rdev55["TipFacturaDetaliu"].ToString() == "1") || (rdev55["TipFacturaDetaliu"].ToString() == "3")) && untctr.Contains("contract seria "))
                                 {
                                     // The description is expected to read like 'Tarif contract
                                     // seria AB12 pentru luna martie'. 15 and 12 are the lengths of
-                                    // 'contract seria ' and 'pentru luna '. The series runs up to
-                                    // the next space, and the month runs to the next space or to
-                                    // the end. That example yields obsart 'ctr. seria AB12 pentru
-                                    // martie'.
+                                    // 'contract seria ' and 'pentru luna '. The series and the
+                                    // month each run to the next space or to the end. That example
+                                    // yields obsart 'ctr. seria AB12 pentru martie'. A text without
+                                    // 'contract seria ' keeps an empty obsart.
                                     pozctr1 = (untctr.IndexOf("contract seria ") + 15);
                                     pozctr2 = (untctr.IndexOf(" ", pozctr1 + 1));
-                                    cttctr = untctr.Substring(pozctr1, pozctr2 - pozctr1);
+                                    cttctr = pozctr2 < 0 ? untctr.Substring(pozctr1) : untctr.Substring(pozctr1, pozctr2 - pozctr1);
                                     pozctr3 = (untctr.IndexOf("pentru luna ") + 12);
                                     pozctr2 = (untctr.IndexOf(" ", pozctr3 + 1));
                                     if (pozctr2 < 0)
@@ -824,8 +833,9 @@ namespace Ecologic
 
                     // Local payments with no equal pair among the matched server rows are deleted
                     // as well. This covers payments that are gone from the server this year and
-                    // payments whose value changed.
-                    var georExt = dtIncRD.AsEnumerable().Except(dtIncDif.AsEnumerable(), DataRowComparer.Default);
+                    // payments whose value changed. Earlier-year payments still on the server
+                    // (dtfactinc) are kept.
+                    var georExt = MkDifer(dtIncRD, dtfactinc, "Id_incas", false).AsEnumerable().Except(dtIncDif.AsEnumerable(), DataRowComparer.Default);
                     if (georExt.Count() > 0)
                     {
                         StringBuilder querysb = new StringBuilder();
@@ -975,8 +985,11 @@ namespace Ecologic
                         dtDcarCli.Columns.Remove("totincas");
                         dtDcarCli.Columns.Remove("pozitii");
 
-                        dtDcarCli.DefaultView.Sort = "dataplat";
+                        // dataplat is dd.MM.yyyy text: the payments are inserted in the order of its date.
+                        dtDcarCli.Columns.Add("datasort", typeof(string), "SUBSTRING(dataplat,7,4)+SUBSTRING(dataplat,4,2)+SUBSTRING(dataplat,1,2)");
+                        dtDcarCli.DefaultView.Sort = "datasort";
                         dtDcarCli = dtDcarCli.DefaultView.ToTable();
+                        dtDcarCli.Columns.Remove("datasort");
                         InsertIntoDBF(dtDcarCli, "inca" + Vpb.WAN, "Select * from inca" + Vpb.WAN + " where .f.", Vpb.AdresaFirma);
                     }
                 }

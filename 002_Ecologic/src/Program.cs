@@ -66,16 +66,16 @@ namespace Ecologic
     }
     /// <summary>
     /// These shared static connection and login settings are overwritten by command-line arguments
-    /// in Main before the main window opens.
+    /// in Main before the main window opens. The default login comes from Ecologic.exe.config.
     /// </summary>
     public class Vpb
     {
         public static SqlConnection ConexiuneServer;
         public static SqlConnection ConexiuneEcologic;
         public static string NumeServer = "db1.example";
-        public static string UserServer = "dbuser";
+        public static string UserServer = System.Configuration.ConfigurationManager.AppSettings["UserServer"];
         public static string PortServer = "1433";
-        public static string ParolaServer = "<db-password>";
+        public static string ParolaServer = System.Configuration.ConfigurationManager.AppSettings["ParolaServer"];
         public static string BazaEco3r = "appdb.example";
         public static string AdresaFirma = @"d:\vb\vbfirme\ecam2018\";
         public static string WLU = "01";

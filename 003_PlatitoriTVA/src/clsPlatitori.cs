@@ -106,6 +106,10 @@ namespace PlatitoriTVA
                     // stack are dropped here.
                     throw (new Exception(sErr));
                 }
+                finally
+                {
+                    objNewWebClient.Dispose();
+                }
 
                 RootObject root = JsonConvert.DeserializeObject<RootObject>(sR);
 

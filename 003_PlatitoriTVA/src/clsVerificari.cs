@@ -19,7 +19,7 @@ namespace PlatitoriTVA
 		{
             if (ftest.LaMine())
             {
-                fbraus f = new fbraus(tabelbrow);
+                using fbraus f = new fbraus(tabelbrow);
                 f.ShowDialog();
             }
 

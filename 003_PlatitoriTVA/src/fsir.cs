@@ -111,7 +111,7 @@ namespace PlatitoriTVA {
             for (int i = 0; i < Sir.Length; i++) {
                 if (car == Sir[i]) return i;
             }
-            return 0;
+            return -1;
         }
 
         public static DateTime StrToDate(string Sir) {
@@ -137,14 +137,13 @@ namespace PlatitoriTVA {
             return mydate;
         }
         public static string DateRoToUs(ref string datatara, bool dataRo, ref string meserr) {
-            dataRo = true;
             if (datatara.Trim().Contains("/  /") || datatara.Trim().Contains(".  .")) {
                 datatara = "NULL"; return "";
             }
             meserr = EsteOkData(datatara);
             if (!fsir.vid(meserr)) return meserr;
             string Formato = "yyyy-MM-dd"; if (!dataRo) Formato = "MM/dd/yyyy";
-            DateTime dtDate = DateTime.Parse(datatara);
+            DateTime dtDate = DateTime.ParseExact(datatara, "dd/MM/yyyy", new CultureInfo("ro-RO"));
             datatara = dtDate.ToString(Formato);
             return "";
         }
@@ -237,15 +236,15 @@ namespace PlatitoriTVA {
             int LenEXPR = CEEXPR.Trim().Length;
             string sirinv = "";
             for (int vxy = 1; vxy <= LenEXPR; vxy++) {
-                sirinv = sirinv + CEEXPR.Substring(LenEXPR - vxy, 1);
+                sirinv = sirinv + CEEXPR.Trim().Substring(LenEXPR - vxy, 1);
             }
             return sirinv;
         }
 
         public static int MasorLungimeSir(Graphics graphics, string text, Font font) {
-            Bitmap dd = new Bitmap(32, 1, graphics);
+            using Bitmap dd = new Bitmap(32, 1, graphics);
             SizeF textSize = graphics.MeasureString(text, font);
-            Graphics gb = Graphics.FromImage(dd);
+            using Graphics gb = Graphics.FromImage(dd);
             int t = (int)textSize.Width;
             if (gb != null) {
                 gb.Clear(Color.White);

@@ -9,11 +9,12 @@ namespace PlatitoriTVA {
     public static class fsoft {
         public static bool IsInstalledReportViewer() {
             try {
-                RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty);
+                using RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty);
                 if (localMachine != null) {
-                    return localMachine.OpenSubKey(@"Software\Microsoft\ReportViewer\v10.0") != null
+                    using RegistryKey rv = localMachine.OpenSubKey(@"Software\Microsoft\ReportViewer\v10.0"), rw = rv == null ? localMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\ReportViewer\v10.0") : null;
+                    return rv != null
                            ||
-                           localMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\ReportViewer\v10.0") != null;
+                           rw != null;
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.ToString());
@@ -49,6 +50,7 @@ namespace PlatitoriTVA {
                 }
             } catch (Exception ex) {
                 MessageBox.Show(ex.ToString());
+                return false;
             }
             return true;
         }

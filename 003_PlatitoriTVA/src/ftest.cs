@@ -14,12 +14,12 @@ namespace PlatitoriTVA {
         }
 
         public static string TestMemorie() {
-            var witn = new PerformanceCounter("Memory", "Available MBytes", true);
+            using var witn = new PerformanceCounter("Memory", "Available MBytes", true);
             return Convert.ToInt32(witn.NextValue()).ToString() + " Mb";
         }
 
         public static string TestCPU() {
-            var witn = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
+            using var witn = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
             witn.NextValue(); System.Threading.Thread.Sleep(1000);
             return @"CPU Usage: " + Convert.ToInt32(witn.NextValue()).ToString() + "%";
         }
@@ -63,6 +63,7 @@ namespace PlatitoriTVA {
         public static bool vercnp(string CODCNP) {
             if (fsir.vid(CODCNP)) return false; //"CNP incorect."
             if (!(CODCNP.Trim().Length == 13)) return false;    //"CNP incorect."
+            CODCNP = CODCNP.Trim(); if (CODCNP.Any(c => c < '0' || c > '9')) return false;    //"CNP incorect."
 
             int[] w = new int[13];
             for (int j = 0; j <= 12; j++) {

@@ -32,6 +32,8 @@ INSERT INTO fact_Factura VALUES
 INSERT INTO fact_FacturaDetalii (FacturaId, DenumireProdusServiciu, UnitateMasura, Cantitate, PretUnitate, ValoareFaraTva, ValoareTva, TipFacturaDetaliu) VALUES
  ('f0000000-0000-0000-0000-000000000001', 'Tarif contract seria AB12 pentru luna ianuarie pe anul 2026', 'luna', 1, 1000, 1000, 210, 1),
  ('f0000000-0000-0000-0000-000000000002', 'Servicii administrare contract seria CD34 pentru luna februarie', 'luna', 1, 413.22, 413.22, 86.78, 3),
+ ('f0000000-0000-0000-0000-000000000002', 'Tarif lunar februarie', 'luna', 1, 50, 50, 10.5, 1),
+ ('f0000000-0000-0000-0000-000000000004', 'Administrare pentru luna martie contract seria EF56', 'luna', 1, 20, 20, 4.2, 3),
  ('f0000000-0000-0000-0000-000000000003', 'STORNO factura 2503', 'buc', -1, 1000, -1000, -210, 5),
  ('f0000000-0000-0000-0000-000000000004', 'AVANS prestari servicii', 'buc', 1, 100, 100, 21, 4),
  ('f0000000-0000-0000-0000-000000000005', 'Tarif contract seria AB12 pentru luna decembrie', 'luna', 1, 330.58, 330.58, 69.42, 1);
