@@ -62,6 +62,19 @@ namespace Ecologic
             return dtIncre;
         }
 
+        /// <summary>
+        /// Returns dt sorted by the date in colData, dd.MM.yyyy text, compared as yyyyMMdd, then by
+        /// the further sort keys in dupa (e.g. ",nrfact").
+        /// </summary>
+        DataTable SortezDupaData(DataTable dt, string colData, string dupa)
+        {
+            dt.Columns.Add("datasort", typeof(string), "SUBSTRING(" + colData + ",7,4)+SUBSTRING(" + colData + ",4,2)+SUBSTRING(" + colData + ",1,2)");
+            dt.DefaultView.Sort = "datasort" + dupa;
+            dt = dt.DefaultView.ToTable();
+            dt.Columns.Remove("datasort");
+            return dt;
+        }
+
         private void BEco_Click(object sender, EventArgs e)
         {
             progressBar.Value = 0;
@@ -460,11 +473,8 @@ namespace Ecologic
 
                     if (dtlocfD.Rows.Count > 0)
                     {
-                        // datafact is dd.MM.yyyy text: the invoices are numbered in the order of its date.
-                        dtlocfD.Columns.Add("datasort", typeof(string), "SUBSTRING(datafact,7,4)+SUBSTRING(datafact,4,2)+SUBSTRING(datafact,1,2)");
-                        dtlocfD.DefaultView.Sort = "datasort,nrfact";
-                        dtlocfD = dtlocfD.DefaultView.ToTable();
-                        dtlocfD.Columns.Remove("datasort");
+                        // The invoices are numbered in the order of their date.
+                        dtlocfD = SortezDupaData(dtlocfD, "datafact", ",nrfact");
                         dtlocfD.Columns.Add("coddoc", typeof(int));
                         dtlocfD.Columns.Add("platit", typeof(decimal));
                         dtlocfD.Columns.Add("codjtva", typeof(int));
@@ -531,11 +541,8 @@ namespace Ecologic
 
                     if (dtlocfF.Rows.Count > 0)
                     {
-                        // datafact is dd.MM.yyyy text: the invoices are numbered in the order of its date.
-                        dtlocfF.Columns.Add("datasort", typeof(string), "SUBSTRING(datafact,7,4)+SUBSTRING(datafact,4,2)+SUBSTRING(datafact,1,2)");
-                        dtlocfF.DefaultView.Sort = "datasort,nrfact";
-                        dtlocfF = dtlocfF.DefaultView.ToTable();
-                        dtlocfF.Columns.Remove("datasort");
+                        // The invoices are numbered in the order of their date.
+                        dtlocfF = SortezDupaData(dtlocfF, "datafact", ",nrfact");
                         dtlocfF.Columns.Add("coddoc", typeof(int));
                         dtlocfF.Columns.Add("platit", typeof(decimal));
                         dtlocfF.Columns.Add("codjtva", typeof(int));
@@ -985,11 +992,8 @@ namespace Ecologic
                         dtDcarCli.Columns.Remove("totincas");
                         dtDcarCli.Columns.Remove("pozitii");
 
-                        // dataplat is dd.MM.yyyy text: the payments are inserted in the order of its date.
-                        dtDcarCli.Columns.Add("datasort", typeof(string), "SUBSTRING(dataplat,7,4)+SUBSTRING(dataplat,4,2)+SUBSTRING(dataplat,1,2)");
-                        dtDcarCli.DefaultView.Sort = "datasort";
-                        dtDcarCli = dtDcarCli.DefaultView.ToTable();
-                        dtDcarCli.Columns.Remove("datasort");
+                        // The payments are inserted in the order of their date.
+                        dtDcarCli = SortezDupaData(dtDcarCli, "dataplat", "");
                         InsertIntoDBF(dtDcarCli, "inca" + Vpb.WAN, "Select * from inca" + Vpb.WAN + " where .f.", Vpb.AdresaFirma);
                     }
                 }
