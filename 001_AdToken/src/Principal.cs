@@ -32,7 +32,7 @@ namespace AdToken
             DateSalvare.readXmlToken();
             // It runs last so the text box shows vpb.cToken as it stands after both DateSalvare
             // calls.
-            Refresh();
+            AfisezToken();
         }
 
         /// <summary>
@@ -43,8 +43,8 @@ namespace AdToken
         {
             try
             {
-                string xyz = Directory.GetCurrentDirectory();
-                if (xyz.Contains(@"bin\Debug")==true)
+                string folderCurent = Directory.GetCurrentDirectory();
+                if (folderCurent.Contains(@"bin\Debug"))
                     MessageBox.Show("LA MINE");
 
                 OAUTH2.Token Token;
@@ -70,15 +70,15 @@ namespace AdToken
             }
         }
         public static async Task<string> RefreshTokenAsync(
-            string cl_id,
-            string cl_scr,
-            string redir_url,
-            string auth_Url,
-            string tk_url)
+            string clientId,
+            string clientSecret,
+            string redirectUrl,
+            string authorizeUrl,
+            string tokenUrl)
         {
             // Only the client id and secret are checked. The URLs are passed on as given.
-            if (string.IsNullOrWhiteSpace(cl_id) ||
-                string.IsNullOrWhiteSpace(cl_scr))
+            if (string.IsNullOrWhiteSpace(clientId) ||
+                string.IsNullOrWhiteSpace(clientSecret))
             {
                 throw new InvalidOperationException(
                     "Lipseste configuratia de autentificare: Client ID sau Client Secret.");
@@ -87,11 +87,11 @@ namespace AdToken
             try
             {
                 OAUTH2.Token nToken = await OAUTH2.GetAccesToken(
-                    cl_id,
-                    cl_scr,
-                    redir_url,
-                    auth_Url,
-                    tk_url);
+                    clientId,
+                    clientSecret,
+                    redirectUrl,
+                    authorizeUrl,
+                    tokenUrl);
 
                 // A null or blank token becomes an error, so callers never get an empty string and
                 // vpb stays unchanged.
@@ -188,10 +188,7 @@ namespace AdToken
         {
             DateSalvare.updateXmlToken();
         }
-        /// <summary>
-        /// This hides Control.Refresh. Inside this form, Refresh() runs this method, not a repaint.
-        /// </summary>
-        private void Refresh()
+        private void AfisezToken()
         {
             txtCurrentToken.Text = vpb.cToken;
         }      
