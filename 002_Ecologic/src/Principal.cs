@@ -46,17 +46,17 @@ namespace Ecologic
             // Keys are compared by ToString, so padding matters: '123' and '123  ' do not match.
             // Lookup by column name falls back to a case-insensitive match, which lets Id_incas
             // and id_incas pair up across tables.
-            var georDin1Fara2 = from a in dt1.AsEnumerable()
+            var randuriDin1 = from a in dt1.AsEnumerable()
                 .GroupJoin(dt2.AsEnumerable(), a => a[nameCol].ToString(), b => b[nameCol].ToString(),
                     (a, g) => new { a, g })
                 .Where(a => egalitate ? a.g.Count() > 0 : a.g.Count() == 0)
-                                select a.a;
+                              select a.a;
 
-            if (georDin1Fara2 != null)
+            if (randuriDin1 != null)
             {
-                if (georDin1Fara2.Any())
+                if (randuriDin1.Any())
                 {
-                    dtIncre = georDin1Fara2.CopyToDataTable();
+                    dtIncre = randuriDin1.CopyToDataTable();
                 }
             }
             return dtIncre;
@@ -433,19 +433,19 @@ namespace Ecologic
                     //se concateneaza facturile rulate si provizii rulatele
                     if (dtfactf11.Rows.Count > 0)
                     {
-                        string xxx = "xyz";
-                        string yyy = "hhsskk";
+                        string codAnterior = "xyz";
+                        string codCurent = "hhsskk";
                         // After the sort, the rows of a client are adjacent. Comparing with the
                         // previous code therefore imports only the first, newest row of each
                         // client. The starting values never equal a five-character code.
                         foreach (DataRow rf1 in dtfactf11.Rows)
                         {
-                            yyy = rf1["codcli"].ToString();
-                            if (yyy != xxx)
+                            codCurent = rf1["codcli"].ToString();
+                            if (codCurent != codAnterior)
                             {
                                 dtfactfp.ImportRow(rf1);
                             }
-                            xxx = yyy;
+                            codAnterior = codCurent;
                         }
                     }
 
@@ -561,7 +561,6 @@ namespace Ecologic
                         {
                             codfact++;
                             cfmm["coddoc"] = codfact;
-                            cfmm["coddoc"] = codfact;
                             cfmm["nrunic"] = codfact;
                             cfmm["codgesglo"] = 1;
                             cfmm["codjtva"] = 1;
@@ -617,22 +616,22 @@ namespace Ecologic
                     // already present, and of the prior-year SOLD invoices, are not brought over.
                     // When dtlocfF is an empty MkDifer result, nothing matches and no lines are
                     // added.
-                    DataTable dtdev50 = MkDifer(dtlocLF, dtlocfF,"Id_fact",true);
-                    if (dtdev50.Rows.Count > 0)
+                    DataTable dtLiniiNoi = MkDifer(dtlocLF, dtlocfF,"Id_fact",true);
+                    if (dtLiniiNoi.Rows.Count > 0)
                     {
                         // nrunic continues from the largest value already in the lines file, or
                         // from 0 when the file is empty.
-                        System.Data.DataTable dtNRLvb = ImportDBF.Import(Vpb.AdresaFirma+@"gest\", "Select max(nrunic) as nrunic from lfac" + Vpb.WAN );
+                        DataTable dtNRLvb = ImportDBF.Import(Vpb.AdresaFirma+@"gest\", "Select max(nrunic) as nrunic from lfac" + Vpb.WAN );
                         int nrunic = 0;
                         if(dtNRLvb.Rows.Count>0 && dtNRLvb.Rows[0]["nrunic"]!=System.DBNull.Value) nrunic=Convert.ToInt32(dtNRLvb.Rows[0]["nrunic"]);
-                        foreach (DataRow rdev55 in dtdev50.Rows)
+                        foreach (DataRow rlinie in dtLiniiNoi.Rows)
                         {
                             nrunic++;
-                            string xxc = "0";
+                            string coddiv = "0";
                             string dencontf = "";
                             // The check is case-sensitive. Only uppercase AVANS or STORNO skip the
                             // parsing, and those lines keep an empty obsart.
-                            if (!rdev55["DenumireProdusServiciu"].ToString().Contains("AVANS") && !rdev55["DenumireProdusServiciu"].ToString().Contains("STORNO"))
+                            if (!rlinie["DenumireProdusServiciu"].ToString().Contains("AVANS") && !rlinie["DenumireProdusServiciu"].ToString().Contains("STORNO"))
                             {
                                 int pozctr1 = 0;
                                 int pozctr2 = 0;
@@ -643,9 +642,9 @@ namespace Ecologic
                                 string lunctr = "";
                                 string anden = "";
 
-                                untctr = rdev55["DenumireProdusServiciu"].ToString().Trim();
+                                untctr = rlinie["DenumireProdusServiciu"].ToString().Trim();
 
-                                if (((rdev55["TipFacturaDetaliu"].ToString() == "1") || (rdev55["TipFacturaDetaliu"].ToString() == "3")) && untctr.Contains("contract seria "))
+                                if (((rlinie["TipFacturaDetaliu"].ToString() == "1") || (rlinie["TipFacturaDetaliu"].ToString() == "3")) && untctr.Contains("contract seria "))
                                 {
                                     // The description is expected to read like 'Tarif contract
                                     // seria AB12 pentru luna martie'. 15 and 12 are the lengths of
@@ -694,45 +693,45 @@ namespace Ecologic
                             // accounts and VAT from the articles matched at the start: 'Legii
                             // 31/2019', 'servicii administrare', the plain advance and the storno
                             // advance. Any other type keeps coddiv '0' and empty accounts.
-                            rdev55["cotatva"] = 21;
-                            if (rdev55["TipFacturaDetaliu"].ToString() == "1")
+                            rlinie["cotatva"] = 21;
+                            if (rlinie["TipFacturaDetaliu"].ToString() == "1")
                             {
-                                xxc = codart1;
-                                rdev55["contvenit"] = ct_art1;
-                                rdev55["anlvenit"] = ana_art1;
-                                rdev55["cotatva"] = cotaTvaServ1;
+                                coddiv = codart1;
+                                rlinie["contvenit"] = ct_art1;
+                                rlinie["anlvenit"] = ana_art1;
+                                rlinie["cotatva"] = cotaTvaServ1;
                             }
-                            if (rdev55["TipFacturaDetaliu"].ToString() == "3")
+                            if (rlinie["TipFacturaDetaliu"].ToString() == "3")
                             {
-                                xxc = codart2;
-                                rdev55["contvenit"] = ct_art2;
-                                rdev55["anlvenit"] = ana_art2;
-                                rdev55["cotatva"] = cotaTvaServ2;
+                                coddiv = codart2;
+                                rlinie["contvenit"] = ct_art2;
+                                rlinie["anlvenit"] = ana_art2;
+                                rlinie["cotatva"] = cotaTvaServ2;
                             }
-                            if (rdev55["TipFacturaDetaliu"].ToString() == "4")
+                            if (rlinie["TipFacturaDetaliu"].ToString() == "4")
                             {
-                                xxc = codart3;
-                                rdev55["contvenit"] = ct_art3;
-                                rdev55["anlvenit"] = ana_art3;
-                                rdev55["cotatva"] = cotaTvaServ3;
+                                coddiv = codart3;
+                                rlinie["contvenit"] = ct_art3;
+                                rlinie["anlvenit"] = ana_art3;
+                                rlinie["cotatva"] = cotaTvaServ3;
                             }
-                            if (rdev55["TipFacturaDetaliu"].ToString() == "5")
+                            if (rlinie["TipFacturaDetaliu"].ToString() == "5")
                             {
-                                xxc = codart4;
-                                rdev55["contvenit"] = ct_art4;
-                                rdev55["anlvenit"] = ana_art4;
-                                rdev55["cotatva"] = cotaTvaServ4;
+                                coddiv = codart4;
+                                rlinie["contvenit"] = ct_art4;
+                                rlinie["anlvenit"] = ana_art4;
+                                rlinie["cotatva"] = cotaTvaServ4;
                             }
-                            rdev55["codgest"] = 1;
-                            rdev55["coddiv"] = xxc;
-                            rdev55["obsart"] = dencontf;
-                            rdev55["nrunic"] = nrunic;
+                            rlinie["codgest"] = 1;
+                            rlinie["coddiv"] = coddiv;
+                            rlinie["obsart"] = dencontf;
+                            rlinie["nrunic"] = nrunic;
                         }
                         // These two columns feed only the mapping above and are dropped before the
                         // insert.
-                        dtdev50.Columns.Remove("DenumireProdusServiciu");
-                        dtdev50.Columns.Remove("TipFacturaDetaliu");
-                        InsertIntoDBF(dtdev50, "lfac" + Vpb.WAN, "Select * from lfac" + Vpb.WAN + " where .f.", Vpb.AdresaFirma + @"gest\");
+                        dtLiniiNoi.Columns.Remove("DenumireProdusServiciu");
+                        dtLiniiNoi.Columns.Remove("TipFacturaDetaliu");
+                        InsertIntoDBF(dtLiniiNoi, "lfac" + Vpb.WAN, "Select * from lfac" + Vpb.WAN + " where .f.", Vpb.AdresaFirma + @"gest\");
                     }
                 }
                 catch (Exception exf)
@@ -806,7 +805,7 @@ namespace Ecologic
                     DataTable dtIncRD = ImportDBF.Import(Vpb.AdresaFirma, cmdSelIn);
                     DataView dviw = new DataView(dtfactpf);
                     // One row per distinct pair of id_incas and Valoare from the server.
-                    DataTable dtIncRM = (dviw).ToTable(true, "id_incas", "Valoare");
+                    DataTable dtIncRM = dviw.ToTable(true, "id_incas", "Valoare");
 
                     //se verifica ce inregistrari trebuie sa mai fie adaugate
                     DataTable dtIncDif = MkDifer(dtIncRM, dtIncRD, "Id_incas", true);
@@ -823,11 +822,11 @@ namespace Ecologic
                         foreach (DataRow rdd in georDev)
                         {
                             count++;
-                            string nrunic = (rdd["id_incas"]).ToString();
+                            string idIncas = rdd["id_incas"].ToString();
                             // Deletes go out in batches of up to 100 statements per Export call,
                             // and the remainder is sent after the loop. DELETE only marks xBase
                             // rows, which is why the sum above filters on !DELETED().
-                            querysb.AppendLine(" Delete from inca" + Vpb.WAN + " where id_incas = '" + nrunic + "'");
+                            querysb.AppendLine(" Delete from inca" + Vpb.WAN + " where id_incas = '" + idIncas + "'");
                             if (count >= 100)
                             {
                                 ImportDBF.Export(Vpb.AdresaFirma, querysb.ToString());
@@ -850,8 +849,8 @@ namespace Ecologic
                         foreach (DataRow rdd in georExt)
                         {
                             count++;
-                            string nrunic = (rdd["id_incas"]).ToString();
-                            querysb.AppendLine(" Delete from inca" + Vpb.WAN + " where id_incas = '" + nrunic + "'");
+                            string idIncas = rdd["id_incas"].ToString();
+                            querysb.AppendLine(" Delete from inca" + Vpb.WAN + " where id_incas = '" + idIncas + "'");
                             if (count >= 100)
                             {
                                 ImportDBF.Export(Vpb.AdresaFirma, querysb.ToString());
@@ -897,7 +896,7 @@ namespace Ecologic
                         incarem = 0.0m;
                         incapplus = 0.0m;
                         int nrpoz = 0;
-                        System.Data.DataSet ds = new DataSet();
+                        DataSet ds = new DataSet();
                         ds.Tables.Add(dtDcarCli);
                         ds.Tables.Add(dtpfNoi);
                         //relations between the two tables
@@ -1024,9 +1023,8 @@ namespace Ecologic
             string columns = "";
             string records = "";
 
-            foreach (var col in tb.Columns)
+            foreach (DataColumn nc in tb.Columns)
             {
-                var nc = (DataColumn)col;
                 columns = columns + Fsir.Virgula(columns, ",") + nc.ColumnName;
                 if (!mList.Contains(nc.ColumnName))
                 {
@@ -1038,19 +1036,18 @@ namespace Ecologic
             int count = 0;
             foreach (DataRow row in tb.Rows)
             {
-                foreach (var col in tb.Columns)
+                foreach (DataColumn nc in tb.Columns)
                 {
-                    var nc = (DataColumn)col;
                     string cval = row[nc.ColumnName].ToString();
                     // The literal form follows the target column's type, not tb's. Dates are
                     // written as {^yyyy.MM.dd} and strings are quoted. Booleans become .T. or .F.
                     // from the first letter of True or False, and every other type goes in as its
                     // ToString text.
-                    string xmltype = dtt.Columns[nc.ColumnName].DataType.ToString().Replace("System.", "");
+                    string tipColoana = dtt.Columns[nc.ColumnName].DataType.ToString().Replace("System.", "");
                     // Apostrophes are doubled before quoting, which only matters for string
                     // values.
                     if (cval.Contains("'")) cval = cval.Replace("'", "''");
-                    switch (xmltype)
+                    switch (tipColoana)
                     {
                         case "DateTime":
                             cval = "{^" + Convert.ToDateTime(row[nc]).ToString("yyyy.MM.dd") + "}";

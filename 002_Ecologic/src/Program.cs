@@ -11,32 +11,32 @@ namespace Ecologic
         /// Punctul de intrare principal pentru aplicaţie.
         /// </summary>
         [STAThread]
-        static void Main(string[] paramString)
+        static void Main(string[] args)
         {
             // Any non-empty argument list is read as eight positional values, with no count check:
             // fewer than eight arguments throws IndexOutOfRangeException here, and extra ones are
             // ignored.
-            if (paramString.Length != 0)
+            if (args.Length != 0)
             {
                 // The sentinel "9999" for the port is turned into an empty string before it is
                 // stored, so it never reaches PortServer.
-                if (paramString[1] == "9999") paramString[1] = "";
-                Vpb.NumeServer = paramString[0];
-                Vpb.PortServer = paramString[1];
-                Vpb.UserServer = paramString[2];
-                Vpb.ParolaServer = paramString[3];
-                Vpb.WLU = paramString[4];
-                Vpb.WAN = paramString[5];
-                Vpb.bifaCliFaPla = paramString[6];
-                Vpb.AdresaFirma = paramString[7];
+                if (args[1] == "9999") args[1] = "";
+                Vpb.NumeServer = args[0];
+                Vpb.PortServer = args[1];
+                Vpb.UserServer = args[2];
+                Vpb.ParolaServer = args[3];
+                Vpb.WLU = args[4];
+                Vpb.WAN = args[5];
+                Vpb.bifaCliFaPla = args[6];
+                Vpb.AdresaFirma = args[7];
             }
             else
             {
                 try
                 {
                     // When there are no arguments, the built-in defaults in Vpb are copied back
-                    // into paramString, so the loop below always sees eight entries.
-                    paramString = new string[] { Vpb.NumeServer, Vpb.PortServer, Vpb.UserServer, Vpb.ParolaServer, Vpb.WLU, Vpb.WAN, Vpb.bifaCliFaPla, Vpb.AdresaFirma };
+                    // into args, so the loop below always sees eight entries.
+                    args = new string[] { Vpb.NumeServer, Vpb.PortServer, Vpb.UserServer, Vpb.ParolaServer, Vpb.WLU, Vpb.WAN, Vpb.bifaCliFaPla, Vpb.AdresaFirma };
                 }
                 catch (Exception ex)
                 {
@@ -46,7 +46,7 @@ namespace Ecologic
             try
             {
                 StringBuilder stringBuilder = new StringBuilder();
-                foreach (string txt in paramString)
+                foreach (string txt in args)
                 {
                     // A null entry makes ToString throw; the catch shows the message and startup
                     // continues.
