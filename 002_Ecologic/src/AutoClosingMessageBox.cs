@@ -34,16 +34,16 @@ namespace Ecologic {
             // and anything else gives OK with the Hand icon.
             if (text.Contains("?")) {
 
-                dgresult = System.Windows.Forms.MessageBox.Show(text, caption, System.Windows.Forms.MessageBoxButtons.OKCancel);
+                dgresult = MessageBox.Show(text, caption, MessageBoxButtons.OKCancel);
 
             }
             else if (text.Contains("!")) {
 
-                dgresult = System.Windows.Forms.MessageBox.Show(text, caption, System.Windows.Forms.MessageBoxButtons.OK);
+                dgresult = MessageBox.Show(text, caption, MessageBoxButtons.OK);
 
             }
             else { 
-                dgresult = System.Windows.Forms.MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                dgresult = MessageBox.Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             
             }
 
@@ -61,10 +61,10 @@ namespace Ecologic {
         }
 
         [DllImport("user32.dll", SetLastError = true)]
-        static extern System.IntPtr FindWindow(string lpClassName, string lpWindowName);
+        static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        static extern System.IntPtr SendMessage(System.IntPtr hWnd, UInt32 Msg, System.IntPtr wParam, System.IntPtr lParam);
+        static extern IntPtr SendMessage(IntPtr hWnd, UInt32 Msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
         /// Runs on a thread-pool thread. The box is found only by its caption, so the first
@@ -72,7 +72,7 @@ namespace Ecologic {
         /// </summary>
         void OnTimerElapsed(object state) {
             iesefortat = true; 
-            System.IntPtr mbWnd = FindWindow(null, _caption);
+            IntPtr mbWnd = FindWindow(null, _caption);
             if (mbWnd != IntPtr.Zero)
                 SendMessage(mbWnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
             _timeoutTimer.Dispose();

@@ -50,14 +50,13 @@ namespace Ecologic {
         /// are missing; connection failures throw instead.
         /// </summary>
         public static bool ConectareBaza(SqlConnection ConBaza) {
-            bool ok = true;
             if (!Fconect.OpenServer()) {
                 return false;
             }
             if (!Fconect.OpenBaza(ConBaza)) {
                 return false;
             }
-            return ok;
+            return true;
         }
 
     }

@@ -16,14 +16,12 @@ namespace Ecologic {
                 return false;
             }
 
-            bool ok;
             // Built once and reused. Changed settings take effect only after ConexiuneServer is
             // set back to null.
             if (Vpb.ConexiuneServer == null) {
                 string usrpar = !Fsir.IsEmpty(Vpb.UserServer) ? "User ID=" + Vpb.UserServer + ";Password=" + Vpb.ParolaServer : "Integrated Security=true;";
                 Vpb.ConexiuneServer = new SqlConnection("Data Source = " + Vpb.NumeServer + (Fsir.IsEmpty(Vpb.PortServer) ? "" : "," + Vpb.PortServer) + ";" + usrpar);
             }
-            ok = true;
             if (Vpb.ConexiuneServer.State == ConnectionState.Closed) {
                 try {
                     Vpb.ConexiuneServer.Open();
@@ -37,15 +35,15 @@ namespace Ecologic {
                         throw new Exception(Mess);
                     }
                     if (EX.ToString().Contains("error: 26 - Error Locating Server/Instance Specified")) {
-                        throw new Exception(Mess = Mess + Environment.NewLine + "Motiv : Posibil nume server incorect în setări iniţiale.");
+                        throw new Exception(Mess + Environment.NewLine + "Motiv : Posibil nume server incorect în setări iniţiale.");
                     }
                     if (EX.ToString().Contains("Login failed for user")) {
-                        throw new Exception(Mess = Mess + Environment.NewLine + "Motiv : User incorect şi/sau parolă incorectă în setări iniţiale.");
+                        throw new Exception(Mess + Environment.NewLine + "Motiv : User incorect şi/sau parolă incorectă în setări iniţiale.");
                     }
                     // A SqlException's text normally carries this HRESULT, so most errors not
                     // matched above take this message.
                     if (EX.ToString().Contains("(0x80131904):")) {
-                        throw new Exception(Mess = Mess + Environment.NewLine + "Motiv : Timpul de asteptare a expirat. Probabil nu vi s-a permis accesul la acest server");
+                        throw new Exception(Mess + Environment.NewLine + "Motiv : Timpul de asteptare a expirat. Probabil nu vi s-a permis accesul la acest server");
                     }
 
                     throw new Exception(EX.ToString());
@@ -55,7 +53,7 @@ namespace Ecologic {
                     throw new Exception(EX.ToString());
                 }
             }
-            return ok;
+            return true;
         }
 
 
@@ -84,8 +82,7 @@ namespace Ecologic {
         /// timeout; e.g. server "srv", port "1433" gives "Data Source=srv,1433;".
         /// </summary>
         public static SqlConnection CreezConexiuneBaza() {
-            string conbaza = "";
-            string ConexiuneEco3r = "Data Source=" + Vpb.NumeServer + (Fsir.IsEmpty(Vpb.PortServer) ? "" : "," + Vpb.PortServer) + ";" + "Initial Catalog = " + Vpb.BazaEco3r + ";User ID=" + Vpb.UserServer + ";Password=" + Vpb.ParolaServer + "; Connect Timeout = 10;" + conbaza;
+            string ConexiuneEco3r = "Data Source=" + Vpb.NumeServer + (Fsir.IsEmpty(Vpb.PortServer) ? "" : "," + Vpb.PortServer) + ";" + "Initial Catalog = " + Vpb.BazaEco3r + ";User ID=" + Vpb.UserServer + ";Password=" + Vpb.ParolaServer + "; Connect Timeout = 10;";
             SqlConnection ConEco3r = new SqlConnection(ConexiuneEco3r);
             return ConEco3r;
         }
@@ -96,7 +93,6 @@ namespace Ecologic {
         /// dropped.
         /// </summary>
         public static bool OpenBaza(SqlConnection ConexiuneBaza) {
-            bool ok = true;
             if (ConexiuneBaza.State == ConnectionState.Closed) {
                 try {
                     ConexiuneBaza.Open();
@@ -105,7 +101,7 @@ namespace Ecologic {
                     throw new Exception("Baza de date nu poate fi accesata!");
                 }
             }
-            return ok;
+            return true;
         }
 
         public static bool CloseBaza(SqlConnection ConexiuneBaza) {

@@ -76,9 +76,7 @@ namespace Ecologic {
         }
         public static bool IsNumeric(string Sir) {
             decimal Peste;
-            bool isnum = Decimal.TryParse(Sir, out Peste);
-
-            return isnum;
+            return Decimal.TryParse(Sir, out Peste);
         }
         public static bool IsDuble(string Sir) {
             try {
@@ -178,8 +176,7 @@ namespace Ecologic {
         public static DateTime StrToDate(string Sir) {
             // "d" is the current culture's short-date pattern, so the accepted input depends on
             // regional settings.
-            var Data = DateTime.ParseExact(Sir, "d", null);
-            return Data;
+            return DateTime.ParseExact(Sir, "d", null);
         }
         /// <summary>
         /// Expects yyyyMMdd: "20210305" becomes "2021/03/05", is reversed to "05/03/2021", and
@@ -208,13 +205,10 @@ namespace Ecologic {
             var sep = data.Contains('/') ? '/' : '.';
             var parts = data.Split(sep);
             Array.Reverse(parts);
-            string newDate = parts[0] + parts[1] + parts[2];
-
-            return newDate;
+            return parts[0] + parts[1] + parts[2];
         }
         public static string DateToStr(DateTime Data) {
-            string Sir = Data.ToString();
-            return Sir;
+            return Data.ToString();
         }
         /// <summary>
         /// A blank masked date ("  /  /" or ".  .") sets datatara to the text "NULL" and reports no
@@ -246,9 +240,7 @@ namespace Ecologic {
         /// </summary>
         public static string EsteOkData(string StringData) {
             DateTime rez;
-
-            string mesan = DateTime.TryParseExact(StringData, "dd/MM/yyyy", new System.Globalization.CultureInfo("ro-RO"), System.Globalization.DateTimeStyles.None, out rez) == true ? "" : "Dată incorectă!";
-            return mesan;
+            return DateTime.TryParseExact(StringData, "dd/MM/yyyy", new System.Globalization.CultureInfo("ro-RO"), System.Globalization.DateTimeStyles.None, out rez) ? "" : "Dată incorectă!";
         }
         /// <summary>
         /// Null or non-integer text gives 0.
@@ -261,8 +253,7 @@ namespace Ecologic {
             return a;
         }
         public static string IntToStr(int Intreg) {
-            string Sir = Intreg.ToString();
-            return Sir;
+            return Intreg.ToString();
         }
         /// <summary>
         /// Text that does not parse under the current culture gives 0.
@@ -278,8 +269,7 @@ namespace Ecologic {
             return bani;
         }
         public static string FloatToStr(float Real) {
-            string Sir = Real.ToString();
-            return Sir;
+            return Real.ToString();
         }
         public static string Replicate(String SirA, int Nr) {
             string Sir = "";
@@ -359,19 +349,19 @@ namespace Ecologic {
         /// CA and CB must stay the same length and aligned position by position. Characters not in
         /// CA are copied unchanged.
         /// </summary>
-        public static string FaraDiacritice(string cuvCuApos) {
+        public static string FaraDiacritice(string cuvCuDiacritice) {
             string CA = "âăáäĂÂÁÄčČďĎéÉîíÎÍĺľĹĽňóôöőÓÔÖŐŕŔšŠşŞťţŤŢúüűÚÜŰýÝžŽ";
             string CB = "aaaaAAAAcCdDeEiiIIllLLnooooOOOOrRsSsSttTTuuuUUUyYzZ";
 
-            string cuvFaraApos = "";
-            for (int i = 0; i < cuvCuApos.Length; i++) {
-                int poz = CA.IndexOf(cuvCuApos[i]);
+            string cuvFaraDiacritice = "";
+            for (int i = 0; i < cuvCuDiacritice.Length; i++) {
+                int poz = CA.IndexOf(cuvCuDiacritice[i]);
                 if (poz >= 0)
-                    cuvFaraApos += CB[poz].ToString();
+                    cuvFaraDiacritice += CB[poz].ToString();
                 else
-                    cuvFaraApos += cuvCuApos[i].ToString();
+                    cuvFaraDiacritice += cuvCuDiacritice[i].ToString();
             }
-            return cuvFaraApos;
+            return cuvFaraDiacritice;
         }
 
         /// <summary>
@@ -397,8 +387,7 @@ namespace Ecologic {
         }
 
         public static Size MasorLungimeTxt(string text, Font font) {
-            Size mySize = TextRenderer.MeasureText(text, font);
-            return mySize;
+            return TextRenderer.MeasureText(text, font);
         }
     }
 }

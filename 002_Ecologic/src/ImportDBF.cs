@@ -162,15 +162,12 @@ namespace Ecologic {
 
             }
             if (con.State == ConnectionState.Open) {
-                OleDbDataAdapter con1 = new OleDbDataAdapter();
-                
+                OleDbDataAdapter da = new OleDbDataAdapter();
 
-                string sql = cmdsql;
-
-                OleDbCommand comm = new OleDbCommand(sql, con);
-                con1.SelectCommand = comm;
+                OleDbCommand comm = new OleDbCommand(cmdsql, con);
+                da.SelectCommand = comm;
                 try {
-                    con1.Fill(tb);
+                    da.Fill(tb);
                 }
                 catch (OleDbException EX) {
                     // TratezEroare always throws, so its exception replaces the OleDbException;
@@ -224,7 +221,7 @@ namespace Ecologic {
                                     continue;
                                 }
                                 // Replaces the whole-script text set above, one line at a time.
-                                comm.CommandText = line; int rowsaffected = comm.ExecuteNonQuery();
+                                comm.CommandText = line; comm.ExecuteNonQuery();
                             }
                         }
                     }
