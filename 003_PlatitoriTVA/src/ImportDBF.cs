@@ -20,8 +20,7 @@ namespace PlatitoriTVA
                 if (con.State == ConnectionState.Open)
                 {
                     OleDbDataAdapter da = new OleDbDataAdapter();
-                    string sql = cmdsql;
-                    OleDbCommand comm = new OleDbCommand(sql, con);
+                    OleDbCommand comm = new OleDbCommand(cmdsql, con);
                     da.SelectCommand = comm;
                     da.Fill(dt);
                 }
@@ -54,12 +53,12 @@ namespace PlatitoriTVA
                     command.CommandText = "flock()"; command.ExecuteNonQuery();
                     using (StringReader reader = new StringReader(cmdsql))
                     {
-                        string line; int rowsAffected;
+                        string line;
                         while ((line = reader.ReadLine()) != null)
                         {
                             if (fsir.vid(line)) continue;
                             command.CommandText = line;
-                            rowsAffected = command.ExecuteNonQuery();
+                            command.ExecuteNonQuery();
                         }
                     }
                 }

@@ -31,10 +31,10 @@ namespace PlatitoriTVA {
         private static bool TestSetari() {
             string CurentCulture = Thread.CurrentThread.CurrentCulture.ToString();
             string ListSeparator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-            string ShortDatePattern = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern.ToString();
-            string ShortTimePattern = CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.ToString();
-            string NumberDecimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.ToString();
-            string NumberGroupSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator.ToString();
+            string ShortDatePattern = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
+            string ShortTimePattern = CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
+            string NumberDecimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            string NumberGroupSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator;
 
             eroriSetariRegionale = new StringBuilder();
 

@@ -55,8 +55,7 @@ namespace PlatitoriTVA {
         }
         public static bool IsNumeric(string Sir) {
             int i;
-            bool IsNum = int.TryParse(Sir, out i);
-            return IsNum;
+            return int.TryParse(Sir, out i);
         }
         public static bool IsDuble(string Sir) {
             try {
@@ -115,8 +114,7 @@ namespace PlatitoriTVA {
         }
 
         public static DateTime StrToDate(string Sir) {
-            DateTime dt = DateTime.ParseExact(Sir, "d", null);
-            return dt;
+            return DateTime.ParseExact(Sir, "d", null);
         }
         public static DateTime stod(string DataPrimita) {
             string DateFormat = @"dd/MM/yyyy";
@@ -127,14 +125,12 @@ namespace PlatitoriTVA {
             return DateTime.ParseExact(dd, DateFormat, CultureInfo.InvariantCulture);
         }
         public static string dtos(DateTime DataPrimita) {            
-            string DateFormat = DataPrimita.ToShortDateString();
-            string[] wordsr = DateFormat.Split(DateFormat.Contains('/') ? '/' : '.'); Array.Reverse(wordsr);
-            string dd = wordsr[0] + wordsr[1] + wordsr[2];
-            return dd;
+            string data = DataPrimita.ToShortDateString();
+            string[] wordsr = data.Split(data.Contains('/') ? '/' : '.'); Array.Reverse(wordsr);
+            return wordsr[0] + wordsr[1] + wordsr[2];
         }
         public static string DateToStr(DateTime Data) {
-            String mydate = Data.ToString();
-            return mydate;
+            return Data.ToString();
         }
         public static string DateRoToUs(ref string datatara, bool dataRo, ref string meserr) {
             if (datatara.Trim().Contains("/  /") || datatara.Trim().Contains(".  .")) {
@@ -148,9 +144,8 @@ namespace PlatitoriTVA {
             return "";
         }
         public static string EsteOkData(string StringData) {// "dd/MM/yyyy"
-            string Result = ""; DateTime DateValue;
-            Result = DateTime.TryParseExact(StringData, "dd/MM/yyyy", new CultureInfo("ro-RO"), DateTimeStyles.None, out DateValue) ? "" : "Dată incorectă!";
-            return Result;
+            DateTime DateValue;
+            return DateTime.TryParseExact(StringData, "dd/MM/yyyy", new CultureInfo("ro-RO"), DateTimeStyles.None, out DateValue) ? "" : "Dată incorectă!";
         }
 
         public static int StrToInt(string Sir) {
@@ -163,8 +158,7 @@ namespace PlatitoriTVA {
             return valconv;
         }
         public static string IntToStr(int Intreg) {
-            String mydate = Intreg.ToString();
-            return mydate;
+            return Intreg.ToString();
         }
 
         public static double StrToFloat(string Sir) {
@@ -174,8 +168,7 @@ namespace PlatitoriTVA {
             return valconv;
         }
         public static string FloatToStr(float Real) {
-            String result = Real.ToString();
-            return result;
+            return Real.ToString();
         }
 
         public static string Replicate(string SirA, int Nr) {
@@ -235,31 +228,30 @@ namespace PlatitoriTVA {
         public static string InversareChr(string CEEXPR) {
             int LenEXPR = CEEXPR.Trim().Length;
             string sirinv = "";
-            for (int vxy = 1; vxy <= LenEXPR; vxy++) {
-                sirinv = sirinv + CEEXPR.Trim().Substring(LenEXPR - vxy, 1);
+            for (int i = 1; i <= LenEXPR; i++) {
+                sirinv = sirinv + CEEXPR.Trim().Substring(LenEXPR - i, 1);
             }
             return sirinv;
         }
 
         public static int MasorLungimeSir(Graphics graphics, string text, Font font) {
-            using Bitmap dd = new Bitmap(32, 1, graphics);
+            using Bitmap bmp = new Bitmap(32, 1, graphics);
             SizeF textSize = graphics.MeasureString(text, font);
-            using Graphics gb = Graphics.FromImage(dd);
+            using Graphics gb = Graphics.FromImage(bmp);
             int t = (int)textSize.Width;
             if (gb != null) {
                 gb.Clear(Color.White);
                 gb.DrawString(text + "|", font, Brushes.Black, 32 - t, -font.Height / 2);
                 for (int i = 31; i >= 0; i--) {
                     t--;
-                    if (dd.GetPixel(i, 0).R != 255) break;
+                    if (bmp.GetPixel(i, 0).R != 255) break;
                 }
             }
             return t;
         }
 
         public static Size MasorLungimeTxt(string text, Font font) {
-            Size csize = TextRenderer.MeasureText(text, font);
-            return csize;
+            return TextRenderer.MeasureText(text, font);
         }
 
         public static bool EmailValabil(string inputEmail) {

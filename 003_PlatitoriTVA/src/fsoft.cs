@@ -28,10 +28,10 @@ namespace PlatitoriTVA {
                     if (!mbx.Intreb("Este necesar să instalaţi VFPOLEDB!\rDoriţi acum ?")) {
                         return false;
                     }
-                    string NumeFiserDescNet = "VFPOLEDBSetup.msi";
+                    string NumeFisierDescNet = "VFPOLEDBSetup.msi";
                     string pathCurent = Directory.GetCurrentDirectory();
 
-                    DescNet fdescnet = new DescNet("http://downloads.example", "/programe/", NumeFiserDescNet, pathCurent + @"\");
+                    DescNet fdescnet = new DescNet("http://downloads.example", "/programe/", NumeFisierDescNet, pathCurent + @"\");
                     fdescnet.PassNuiNet = false;
                     fdescnet.PassDEsuat = false;
                     fdescnet.ShowDialog();
@@ -40,11 +40,11 @@ namespace PlatitoriTVA {
                         return false;
                     }
 
-                    if (!File.Exists(pathCurent + @"\VFPOLEDBSetup.msi")) {
+                    if (!File.Exists(pathCurent + @"\" + NumeFisierDescNet)) {
                         mbx.Afirm("Nu s-a descărcat fişierul [VFPOLEDBSetup.msi] !");
                         return false;
                     }
-                    using (Process process = Process.Start(pathCurent + @"\" + NumeFiserDescNet)) {
+                    using (Process process = Process.Start(pathCurent + @"\" + NumeFisierDescNet)) {
                         process.WaitForExit();
                     }
                 }

@@ -14,19 +14,18 @@ namespace PlatitoriTVA {
         }
 
         public static string TestMemorie() {
-            using var witn = new PerformanceCounter("Memory", "Available MBytes", true);
-            return Convert.ToInt32(witn.NextValue()).ToString() + " Mb";
+            using var contor = new PerformanceCounter("Memory", "Available MBytes", true);
+            return Convert.ToInt32(contor.NextValue()).ToString() + " Mb";
         }
 
         public static string TestCPU() {
-            using var witn = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
-            witn.NextValue(); System.Threading.Thread.Sleep(1000);
-            return @"CPU Usage: " + Convert.ToInt32(witn.NextValue()).ToString() + "%";
+            using var contor = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
+            contor.NextValue(); System.Threading.Thread.Sleep(1000);
+            return @"CPU Usage: " + Convert.ToInt32(contor.NextValue()).ToString() + "%";
         }
 
         public static bool TestCIF(string CodulFiscal, bool FaraIntrebare, bool CuAnunt) {
             if (fsir.vid(CodulFiscal)) return false;
-            int ln = CodulFiscal.Trim().Length;
             string CIF = new string(CodulFiscal.Where(c => char.IsDigit(c)).ToArray());
 
             if (CIF.Trim().Length > 10) {
